@@ -59,9 +59,9 @@ public class MathDataCollection : IWaveformData
             case MathOperation.Divide:
                 // With doubles, a zero divisor gives infinity or NaN rather than an exception.
                 return val1 / val2;
-            case MathOperation.Average:
+            case MathOperation.AddOverTwo:
                 return (val1 + val2) / (double)2;
-            case MathOperation.Difference:
+            case MathOperation.SubtractOverTwo:
                 // This is half of A minus B, for example 3 and 1 give 1.
                 return (val1 - val2) / (double)2;
             // An operation value not listed above is treated as Add.

@@ -1,3 +1,5 @@
+using NationalInstruments.InstrumentFramework.Scope.Measurement;
+
 namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements.AalMeasurements
 {
     internal abstract class PulseMeasurements

@@ -48,7 +48,7 @@ namespace Microsoft.CodeAnalysis
     /// <summary>
     /// Marks these helper attributes as embedded in this assembly.
     /// </summary>
-    sealed class EmbeddedAttribute : Attribute
+    sealed class EmbeddedAttribute : System.Attribute
     {
     }
 }
