@@ -1,5 +1,6 @@
 using NationalInstruments.InstrumentFramework.Debug;
 using NationalInstruments.InstrumentFramework.Scope.Triggers;
+using NationalInstruments.InstrumentFramework.Scope.Triggers.Internal;
 using System;
 
 namespace NationalInstruments.InstrumentFramework.Scope

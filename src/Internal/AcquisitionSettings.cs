@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using NationalInstruments.Core;
+using NationalInstruments.InstrumentFramework.Converters;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal
 {
@@ -161,6 +162,15 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                 AcquisitionMode,
                 CoercedAcquisitionMode
             };
+        }
+
+        /// <summary>
+        /// Returns true when one of the changed attributes makes the fetched waveforms invalid, so
+        /// the channels are to be cleared.
+        /// </summary>
+        public bool ShouldClearChannels(IEnumerable<IAttribute> changedDriverAttributes)
+        {
+            return _attributesCausingToClearChannels.Any(attribute => changedDriverAttributes.Contains(attribute));
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using NationalInstruments.Math;
 using System;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal

@@ -23,7 +23,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
     /// Represents a scope hardware channel.
     /// </summary>
     [Extension(Type = typeof(IScopeChannel))]
-    internal sealed class Channel : HardwareChannel<IDriverOperations, IDeviceCapabilities>, IScopeChannel
+    internal sealed class Channel : HardwareChannel<IDriverOperations, IDeviceCapabilities>, IScopeChannel, ITimeDomainChannel
     {
         #region Private Members
 
@@ -50,8 +50,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
         private static readonly IDictionary<DisplayMode, string> _supportedDisplayModeEnumValuePairs = new Dictionary<DisplayMode, string>
         {
-            { DisplayMode.Lines, "Lines" },
-            { DisplayMode.Points, "Points" },
+            { Internal.DisplayMode.ConnectedLines, "Lines" },
+            { Internal.DisplayMode.Points, "Points" },
         };
         /// <summary>
         /// Both lists are filled on first request and reused afterwards, so each one is built only
@@ -769,7 +769,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             var interpolationMode = interpolationInformation.Mode;
             double[] interpolatedData;
 
-            if (interpolationMode == InterpolationMode.Off)
+            if (interpolationMode == InterpolationMode.None)
             {
                 var numberOfSamplesToInterpolate = interpolationInformation.NumberOfSamplesForInterpolation;
                 // The copy length is clamped to the raw sample count. The start index itself is
@@ -942,8 +942,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             Dictionary<InputImpedance, string> impedancePairs = new Dictionary<InputImpedance, string>();
             var defaultImpedancePairs = new Dictionary<InputImpedance, string>
                 {
-                    {InputImpedance.Plus50Ohms, Res.Plus50Ohms},
-                    {InputImpedance.Plus1MOhm, Res.Plus1MOhm}
+                    {Scope.InputImpedance.Plus50Ohms, Res.Plus50Ohms},
+                    {Scope.InputImpedance.Plus1MOhm, Res.Plus1MOhm}
                 };
 
             foreach (var supportedImpedance in supportedImpedances)

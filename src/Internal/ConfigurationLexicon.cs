@@ -63,6 +63,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         private const string MathChannelsKey = "Math Channels";
         private const string SourceAKey = "Source A";
         private const string SourceBKey = "Source B";
+        private const string MathOperationKey = "Math Operation";
+        private const string MathIndexKey = "Math Index";
 
         private const string ManualTimingSettingsKey = "Manual Timing Settings";
 
@@ -432,6 +434,22 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         public string SourceB
         {
             get { return SourceBKey; }
+        }
+
+        /// <summary>
+        /// Gets the key used to retrieve the operation of a math channel.
+        /// </summary>
+        public string MathOperation
+        {
+            get { return MathOperationKey; }
+        }
+
+        /// <summary>
+        /// Gets the key used to retrieve the number of a math channel.
+        /// </summary>
+        public string MathIndex
+        {
+            get { return MathIndexKey; }
         }
 
         /// <summary>

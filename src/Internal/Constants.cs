@@ -114,5 +114,14 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             "PXI-5153",
             "PXI-5154"
         };
+
+        /// <summary>
+        /// Grid of the frequency-domain graph; markers step by one horizontal division of the span.
+        /// </summary>
+        public static class FFT
+        {
+            public const int HorizontalDivisions = 10;
+            public const int VerticalDivisions = 10;
+        }
     }
 }

@@ -2,7 +2,7 @@ using System.Windows.Controls;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal
 {
-    internal partial class CustomHeaderView : UserControl
+    public partial class CustomHeaderView : UserControl
     {
         public CustomHeaderView(BaseInstrumentHeaderViewModel viewModel)
         {

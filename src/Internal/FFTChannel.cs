@@ -13,6 +13,7 @@ using NationalInstruments.Semiconductor.Specifications;
 using NationalInstruments.Shell;
 using NationalInstruments.Controls.Shell;
 using NationalInstruments.Utilities;
+using NationalInstruments.InstrumentFramework.Converters;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal
 {

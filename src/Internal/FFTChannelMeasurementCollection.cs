@@ -4,6 +4,7 @@ using NationalInstruments.InstrumentFramework.Scope.Resources;
 using NationalInstruments.Semiconductor.Specifications;
 using NationalInstruments.Controls.Shell;
 using NationalInstruments.Utilities;
+using NationalInstruments.InstrumentFramework.Converters;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal
 {

@@ -4,8 +4,6 @@ using NationalInstruments.Shell;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal
 {
-    using Measurement.Internal;
-
     using IAttribute = NationalInstruments.InstrumentFramework.IAttribute;
 
     /// <summary>Represents a single, unified channel on the oscilloscope. </summary>

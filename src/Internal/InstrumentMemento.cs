@@ -572,7 +572,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             Verifier.VerifyArgumentIsNotNull(changedDriverAttributes, nameof(changedDriverAttributes));
             // Time domain averaging is reset only in HiSpeed mode. In every other mode this
             // returns false whatever changed.
-            if (AcquisitionSettings.AcquisitionMode.CurrentValue != AcquisitionMode.HiSpeed)
+            if (AcquisitionSettings.AcquisitionMode.CurrentValue != AcquisitionMode.Averaging)
             {
                 return false;
             }
@@ -803,7 +803,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             TriggerSettings.RunMode.CurrentValue = runMode;
             // In HiSpeed acquisition, a run mode change also requests a reset of the number of
             // averages.
-            if (AcquisitionSettings.AcquisitionMode.CurrentValue == AcquisitionMode.HiSpeed)
+            if (AcquisitionSettings.AcquisitionMode.CurrentValue == AcquisitionMode.Averaging)
             {
                 AcquisitionSettings.ResetNumberOfAverages.CurrentValue = true;
             }

@@ -10,9 +10,6 @@ using NationalInstruments.Debug;
 using NationalInstruments.InstrumentFramework.Converters;
 using NationalInstruments.InstrumentFramework.Cursors;
 using NationalInstruments.InstrumentFramework.Debug;
-using NationalInstruments.InstrumentFramework.Scope.Configuration;
-using NationalInstruments.InstrumentFramework.Scope.Internal.Configuration.Logging;
-using NationalInstruments.InstrumentFramework.Scope.Markers;
 using NationalInstruments.InstrumentFramework.Scope.Resources;
 using NationalInstruments.InstrumentFramework.Scope.Triggers;
 using NationalInstruments.InstrumentFramework.Scope.Triggers.Internal;
@@ -390,7 +387,7 @@ namespace  NationalInstruments.InstrumentFramework.Scope.Internal
             var measurementSettingToResetStatistics = instrumentMemento.MeasurementSettings.GetAttributesCausingStatisticsReset()
                 .Any(attribute => changedDriverAttributes.Contains(attribute));
             var gating = instrumentMemento.MeasurementSettings.Gating.CurrentValue;
-            var timeSettingToResetStatistics = gating == Gating.None &&
+            var timeSettingToResetStatistics = gating == Gating.Record &&
                 instrumentMemento.Timing.GetAttributesCausingStatisticsReset(gating).Any(
                     attribute => changedDriverAttributes.Contains(attribute));
             if (instrumentMemento.ResetAllStatisticsFlag.CurrentValue ||
@@ -557,7 +554,7 @@ namespace  NationalInstruments.InstrumentFramework.Scope.Internal
             // In Average mode the running count is raised by one per fetch and capped at
             // AveragingCount. Example: with AveragingCount 16, the count goes 0, 1, 2 … 16 and
             // then stays at 16.
-            if (acquisitionSettings.AcquisitionMode.CurrentValue == AcquisitionMode.Average)
+            if (acquisitionSettings.AcquisitionMode.CurrentValue == AcquisitionMode.Averaging)
             {
                 var numberOfAverages = Math.Min(
                     acquisitionSettings.NumberOfAverages.CurrentValue + 1,

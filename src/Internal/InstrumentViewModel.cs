@@ -13,12 +13,7 @@ using NationalInstruments.InstrumentFramework.Converters;
 using NationalInstruments.InstrumentFramework.Controls;
 using NationalInstruments.InstrumentFramework.Controls.Menu;
 using NationalInstruments.InstrumentFramework.Plugin;
-using NationalInstruments.InstrumentFramework.Scope.AcquisitionSettings.Internal;
-using NationalInstruments.InstrumentFramework.Scope.AcquisitionSettings.Internal.PropertyValueConverters;
-using NationalInstruments.InstrumentFramework.Scope.Properties;
 using NationalInstruments.InstrumentFramework.Scope.Triggers.Internal;
-using NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.PropertyValueConverters;
-using NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerViewModelAttributeFactories;
 using NationalInstruments.Shell;
 using NationalInstruments.Utilities;
 using NationalInstruments.Semiconductor.Specifications;
@@ -526,7 +521,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             //Adding the margin for document border thickness
             minimumHeight += InstrumentFramework.Constants.InstrumentPanels.DocumentBorderThickness;
             //Timing attributes are 40 when source is DataPort and 30 when the attributes are normal
-            minimumHeight += instrumentMemento.Timing.DataDisplay.CurrentValue == DataDisplay.DataPort ? 40 : 30;
+            minimumHeight += instrumentMemento.Timing.DataDisplay.CurrentValue == DataDisplayMode.OnDemand ? 40 : 30;
 
             minimumHeight += instrumentMemento.TimeDisplayContainerAttributes.GetMinimumHeight(300);
             minimumHeight += InstrumentFramework.Constants.InstrumentPanels.DisplayContainerSplitterHeight;
@@ -832,7 +827,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             if (!_voltsPerDivViewForChannel.TryGetValue(channel, out itemPickerView))
             {
                 itemPickerView = new ItemPickerView(
-                    new ItemPickerViewModel(block: channel.YUnitsPerDiv, viewModel: this, name: StringsLocalization.VoltsPerDiv, visual: ItemPickerVisual.Line));
+                    new ItemPickerViewModel(channel.YUnitsPerDiv, this, StringsLocalization.VoltsPerDiv, ItemPickerVisual.Line));
                 _voltsPerDivViewForChannel.Add(channel, itemPickerView);
             }
 
@@ -1009,8 +1004,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             }
             var acquisitionType = instrumentMemento.AcquisitionSettings.CoercedSamplingMode.CurrentValue;
             return instrument.CanStopInstrument &&
-                    acquisitionType == SamplingMode.ReferenceClockSynchronized &&
-                    instrumentMemento.TriggerSettings.TriggerType.CurrentValue != TriggerType.None;
+                    acquisitionType == SamplingMode.Realtime &&
+                    instrumentMemento.TriggerSettings.TriggerType.CurrentValue != TriggerType.Immediate;
         }
 
         private FrameworkElement CreatePinSelectionHeaderSection()

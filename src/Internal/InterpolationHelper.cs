@@ -257,7 +257,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                 // Keeps both end samples and adds scale − 1 points per interval, e.g. (200 − 1) ×
                 // 3 + 1 = 598.
                 coercedSamplesPerChannel = (uint)((samplesPerChannel - 1) * interpolationScale) + 1;
-                displayMode = DisplayMode.Graph;
+                displayMode = DisplayMode.ConnectedLines;
                 return;
             }
 
@@ -297,7 +297,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                                                !isRandomInterleaved &&
                                                dataIsSparse;
 
-            displayMode = drawPointsSinceDataIsSparse ? DisplayMode.Points : DisplayMode.Graph;
+            displayMode = drawPointsSinceDataIsSparse ? DisplayMode.Points : DisplayMode.ConnectedLines;
         }
 
         private double _pixelsPerSampleForSparseDataInManualTimingSettings = PixelsPerSampleForSparseDataInAutomaticTimingSettings;

@@ -16,8 +16,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
     /// </summary>
     internal sealed class MeasurementSettings : IConfigurationExchange, IMeasurementSettings
     {
-        private const HighLowMethod DefaultHighLowMethod = Measurement.HighLowMethod.AutoSelect;
-        private const ReferenceLevelUnit DefaultReferenceLevelUnit = Measurement.ReferenceLevelUnit.Percentage;
+        private const HighLowMethod DefaultHighLowMethod = Scope.Measurement.HighLowMethod.AutoSelect;
+        private const ReferenceLevelUnit DefaultReferenceLevelUnit = Scope.Measurement.ReferenceLevelUnit.Percentage;
 
         private const double DefaultHighReferenceLevelPercentage = 90;
         private const double DefaultMidReferenceLevelPercentage = 50;
@@ -174,13 +174,13 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         /// know whether the value is in percent or volts.
         /// </summary>
         public double ActiveHighReferenceLevelValue =>
-            ReferenceLevelUnit.CurrentValue == Measurement.ReferenceLevelUnit.Volts ? HighReferenceLevelVolts.CurrentValue : HighReferenceLevelPercentage.CurrentValue;
+            ReferenceLevelUnit.CurrentValue == Scope.Measurement.ReferenceLevelUnit.Volts ? HighReferenceLevelVolts.CurrentValue : HighReferenceLevelPercentage.CurrentValue;
 
         public double ActiveMidReferenceLevelValue =>
-            ReferenceLevelUnit.CurrentValue == Measurement.ReferenceLevelUnit.Volts ? MidReferenceLevelVolts.CurrentValue : MidReferenceLevelPercentage.CurrentValue;
+            ReferenceLevelUnit.CurrentValue == Scope.Measurement.ReferenceLevelUnit.Volts ? MidReferenceLevelVolts.CurrentValue : MidReferenceLevelPercentage.CurrentValue;
 
         public double ActiveLowReferenceLevelValue =>
-            ReferenceLevelUnit.CurrentValue == Measurement.ReferenceLevelUnit.Volts ? LowReferenceLevelVolts.CurrentValue : LowReferenceLevelPercentage.CurrentValue;
+            ReferenceLevelUnit.CurrentValue == Scope.Measurement.ReferenceLevelUnit.Volts ? LowReferenceLevelVolts.CurrentValue : LowReferenceLevelPercentage.CurrentValue;
 
         HighLowMethod IMeasurementSettings.HighLowMethod { get => HighLowMethod.CurrentValue; }
 
@@ -375,9 +375,9 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         {
             var highLowMethodDictionary = new Dictionary<HighLowMethod, string>
             {
-                { Measurement.HighLowMethod.AutoSelect, Strings.AutoSelect },
-                { Measurement.HighLowMethod.Histogram, Strings.Histogram },
-                { Measurement.HighLowMethod.Peak, Strings.Peak },
+                { Scope.Measurement.HighLowMethod.AutoSelect, Strings.AutoSelect },
+                { Scope.Measurement.HighLowMethod.Histogram, Strings.Histogram },
+                { Scope.Measurement.HighLowMethod.Peak, Strings.Peak },
             };
 
             return AttributeFactory.CreateEnumAttribute<HighLowMethod>(AttributeAccessBehavior.InactiveSessionReadOnly,
@@ -408,8 +408,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         {
             var referenceLevelUnitDictionary = new Dictionary<ReferenceLevelUnit, string>
             {
-                { Measurement.ReferenceLevelUnit.Percentage, Strings.Percentage },
-                { Measurement.ReferenceLevelUnit.Volts, Strings.Volts },
+                { Scope.Measurement.ReferenceLevelUnit.Percentage, Strings.Percentage },
+                { Scope.Measurement.ReferenceLevelUnit.Volts, Strings.Volts },
             };
 
             return AttributeFactory.CreateEnumAttribute<ReferenceLevelUnit>(AttributeAccessBehavior.InactiveSessionReadOnly,

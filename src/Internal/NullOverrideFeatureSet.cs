@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using NationalInstruments.InstrumentFramework.Scope.Sequence;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using NationalInstruments.Controls.Shell;
 using NationalInstruments.InstrumentFramework.Controls;
 using NationalInstruments.InstrumentFramework.Converters;
-using NationalInstruments.InstrumentFramework.Scope.Internal.Converters;
 using NationalInstruments.InstrumentFramework.Scope.Resources;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal

@@ -12,7 +12,6 @@ using NationalInstruments.InstrumentFramework.Dataflow;
 using NationalInstruments.InstrumentFramework.Dataflow.ComponentModel;
 using NationalInstruments.InstrumentFramework.Dataflow.ComponentModel.Helpers.Internal;
 using NationalInstruments.InstrumentFramework.Dataflow.ComponentModel.Instruments;
-using NationalInstruments.InstrumentFramework.Scope.Configuration;
 using NationalInstruments.InstrumentFramework.Scope.Triggers.Internal;
 using NationalInstruments.Semiconductor.Specifications.Util;
 using System;
@@ -625,7 +624,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 			WaveformData.Clear();
 			// In on-demand mode the thumbnail keeps its placeholder and is replaced on the next
 			// fetch.
-			if (_timing.DataDisplay.CurrentValue == DataDisplayMode.FetchedData)
+			if (_timing.DataDisplay.CurrentValue == DataDisplayMode.Live)
 			{
 				// Clear thumbnail as well, unless OnDemand thumbnail is being displayed (in which case the thumbnail will be cleared on fetch).
 				ThumbnailData.Clear();
@@ -637,7 +636,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 			// fetched again afterwards.
 			if (clearModel)
 			{
-				IList<ITimeDomainChannel> allChannels = _instrumentViewModel.InstrumentMemento.GetTimeDomainChannels();
+				IEnumerable<ITimeDomainChannel> allChannels = _instrumentViewModel.InstrumentMemento.GetTimeDomainChannels();
 				foreach (ITimeDomainChannel channel in allChannels)
 				{
 					_instrumentViewModel.Instrument.UpdateHardwareWithAction(new UpdateAction(() =>
@@ -887,7 +886,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 			}
 			catch (Exception e)
 			{
-				Log.ReportError(ErrorMessage.NoError, e, "Unexpected exception while panning the main graph.");
+				NationalInstruments.Core.Log.ReportError(ErrorMessage.NoError, e, "Unexpected exception while panning the main graph.");
 			}
 		}
 
@@ -1716,7 +1715,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 			IList<ITimeDomainChannel> allChannels = _instrumentViewModel.InstrumentMemento.GetTimeDomainChannels().ToList();
 
 			IEnumerable<Spectrum<double>> graphableWaveformsEnumerable =
-				(_timing.DataDisplay.CurrentValue == DataDisplayMode.FetchedData) ?
+				(_timing.DataDisplay.CurrentValue == DataDisplayMode.Live) ?
 				allChannels.Select(channel => !channel.Enabled.CurrentValue ? null : channel.ThumbnailWaveform.CurrentValue.GraphableWaveform) :
 				CreateDummySpectrumList();
 

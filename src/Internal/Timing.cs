@@ -18,7 +18,6 @@ using NationalInstruments.InstrumentFramework.Converters;
 using NationalInstruments.InstrumentFramework.Scope.Triggers;
 using NationalInstruments.Semiconductor.Specifications;
 using NationalInstruments.Shell;
-using static NationalInstruments.InstrumentFramework.Scope.Constants;
 using NationalInstruments.InstrumentFramework.Scope.Triggers.Internal;
 using static NationalInstruments.InstrumentFramework.Scope.ScopeResources;
 
@@ -839,7 +838,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
                 builder.AddItem(_acquisitionSettings.AcquisitionMode.CreateEnumViewModelAttribute(builder.AttributeUpdater, grouping, Resources.Strings.SampleMode));
 
-                if (_acquisitionSettings.AcquisitionMode.CurrentValue == AcquisitionMode.Average)
+                if (_acquisitionSettings.AcquisitionMode.CurrentValue == AcquisitionMode.Averaging)
                 {
                     builder.AddItem(_acquisitionSettings.AveragingCount.CreateEnumViewModelAttribute(builder.AttributeUpdater, grouping, Resources.Strings.AveragingNumber));
                     GridLength autoGridLength = (GridLength)InstrumentPanelsResources.Instance["AutoGridLength"];
@@ -896,7 +895,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         {
             var list = new List<IAttribute>() { SampleRate };
 
-            if (currentGating == Gating.NoGating)
+            if (currentGating == Gating.Record)
             {
                 list.Add(TimePerDiv);
                 list.Add(MainGraphCenterTime);
@@ -981,7 +980,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         public void UpdateSettingsForMonitorMode()
         {
             ManualTimingSettings.ResetAllManualModes();
-            _acquisitionSettings.AcquisitionMode.CurrentValue = AcquisitionMode.Normal;
+            _acquisitionSettings.AcquisitionMode.CurrentValue = AcquisitionMode.Sample;
             EnableAllTimePerDivValues();
         }
 
@@ -1051,7 +1050,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                 timePerDiv =>
                 {
                     bool enabled = (timePerDiv * horizontalDivisions) <= maxGraphTime;
-                    return new EnumValueInformation()
+                    return (IEnumValueInformation)new EnumValueInformation()
                     {
                         ValueAsString = doubleFormatter.FormatValueWithUnit(timePerDiv, new ValuePresenterArgs(null, CultureInfo.CurrentUICulture)),
                         Enabled = enabled,
@@ -1072,7 +1071,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                     source => source,
                     source =>
                     {
-                        return new EnumValueInformation()
+                        return (IEnumValueInformation)new EnumValueInformation()
                         {
                             Enabled = true,
                             ValueAsString = source
@@ -1108,6 +1107,20 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                 1);
         }
 
+        private static IDoubleAttribute CreateSampleRateAttribute(double minimumSampleRate, double maximumSampleRate)
+        {
+            // Starts at the fastest allowed rate; Configure replaces it with the rate the timing
+            // settings ask for.
+            return AttributeFactory.CreateDoubleAttribute(
+                AttributeAccessBehavior.MonitorModeReadOnly,
+                UpdateBehavior.RequiresUpdateFromHardware,
+                new HelpSource("Scope.Timing.SampleRate"),
+                UnitsFactory.CreateMetricUnits(Units.Hertz, Constants.SupportedPrefixesForHertzAttributes.ToArray()),
+                minimumSampleRate,
+                maximumSampleRate,
+                maximumSampleRate);
+        }
+
         private static SamplingMode CoerceSamplingMode(TriggerSettings triggers, bool channelExpanded, SamplingMode desiredSamplingMode)
         {
             if (!triggers.DoTriggerOptionsAllowForRIS || channelExpanded)
@@ -1136,7 +1149,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         private AcquisitionMode CoerceAcquisitionMode(AcquisitionMode desiredAcquisitionMode, double timePerDiv, double minimumTimePerDivForPeakDetect)
         {
             var needsToCoerce = (desiredAcquisitionMode == AcquisitionMode.PeakDetect) && ((timePerDiv < minimumTimePerDivForPeakDetect) || (ManualTimingSettings.UseManualSampleRate.CurrentValue && SampleRate.CurrentValue > MaximumSampleRateDuringPeakDetect));
-            return needsToCoerce ? AcquisitionMode.Normal : desiredAcquisitionMode;
+            return needsToCoerce ? AcquisitionMode.Sample : desiredAcquisitionMode;
         }
 
         private void ConfigureAutomaticTimingSettings(SamplingMode samplingMode, double desiredAcquisitionTime, bool channelExpanded, out double sampleRate, out long recordLength)

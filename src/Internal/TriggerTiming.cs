@@ -368,7 +368,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             var attributesCausingStatisticsReset = new List<IAttribute>();
 
             // For other gating modes, trigger position changes leave statistics in place.
-            if (currentGating == Gating.Disabled || currentGating == Gating.Custom)
+            if (currentGating == Gating.Record || currentGating == Gating.Custom)
             {
                 // The trigger position is taken into account because the gate is relative to the trigger.
                 attributesCausingStatisticsReset.Add(DelayMode);

@@ -8,8 +8,6 @@ using NationalInstruments.InstrumentFramework.Controls;
 using NationalInstruments.InstrumentFramework.Controls.Handles;
 using NationalInstruments.InstrumentFramework.Controls.Menu;
 using NationalInstruments.InstrumentFramework.Converters;
-using NationalInstruments.InstrumentFramework.Scope.Internal.Indicators;
-using NationalInstruments.InstrumentFramework.Scope.Internal.Triggers;
 using Orientation = System.Windows.Controls.Orientation;
 
 // ReSharper disable CheckNamespace

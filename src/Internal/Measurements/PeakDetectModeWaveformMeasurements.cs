@@ -29,7 +29,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements
         /// The sample interval is doubled because each sample of waveformData is one half of a
         /// min/max pair, so one output point spans two raw samples.
         /// </summary>
-        public PeakDetectModeWaveformMeasurements(double[] waveformData, Measurement.IMeasurementSettings settings, double waveformStartTime, double sampleInterval)
+        public PeakDetectModeWaveformMeasurements(double[] waveformData, Scope.Measurement.IMeasurementSettings settings, double waveformStartTime, double sampleInterval)
             : base(waveformStartTime, sampleInterval * 2, settings)
         {
             var peakDetectCollection = new PeakDetectDataCollection(waveformData);
@@ -114,7 +114,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements
         {
            // Reads the Maximum measurement from this instance, so it depends on
            // GetMinMaxMeasurements and the interleaved data.
-           return new AalMeasurements.StateMeasurements(_minAndMaxData, Settings, this[Measurement.ScopeMeasurementType.Maximum]);
+           return new AalMeasurements.StateMeasurements(_minAndMaxData, Settings, this[Scope.Measurement.ScopeMeasurementType.Maximum]);
         }
 
         protected override AalMeasurements.TwoChannelCrossPointMeasurements GetTwoChannelCrossPointMeasurements(double[] otherChannelWaveformData)

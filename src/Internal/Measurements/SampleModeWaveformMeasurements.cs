@@ -16,7 +16,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements
         /// </summary>
         private const int SecondEdgeInWfmForTwoChMeasurementValue = 0;
 
-        public SampleModeWaveformMeasurements(double[] waveformData, Measurement.IMeasurementSettings settings, double waveformStartTime, double sampleInterval)
+        public SampleModeWaveformMeasurements(double[] waveformData, Scope.Measurement.IMeasurementSettings settings, double waveformStartTime, double sampleInterval)
             : base(waveformStartTime, sampleInterval, settings)
         {
             // Rejects a null record up front, before any measurement uses it.
@@ -83,7 +83,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements
         {
             // Reads the Maximum measurement from this instance, so state measurements depend on
             // the min/max result of the same record.
-            return new AalMeasurements.StateMeasurements(_waveformData, Settings, this[Measurement.ScopeMeasurementType.Maximum]);
+            return new AalMeasurements.StateMeasurements(_waveformData, Settings, this[Scope.Measurement.ScopeMeasurementType.Maximum]);
         }
 
         protected override AalMeasurements.TwoChannelCrossPointMeasurements GetTwoChannelCrossPointMeasurements(double[] otherChannelWaveformData)

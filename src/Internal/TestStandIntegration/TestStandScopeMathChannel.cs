@@ -51,12 +51,12 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.TestStandIntegr
 		/// </summary>
 		private static string ToTestStandString(MathOperation mathOperation) => mathOperation switch
 		{
-			MathOperation.Addition => "Addition",
-			MathOperation.AdditionOverTwo => "AdditionOverTwo",
-			MathOperation.Division => "Division",
-			MathOperation.Multiplication => "Multiplication",
-			MathOperation.Subtraction => "Subtraction",
-			MathOperation.SubtractionOverTwo => "SubtractionOverTwo",
+			MathOperation.Add => "Addition",
+			MathOperation.AddOverTwo => "AdditionOverTwo",
+			MathOperation.Divide => "Division",
+			MathOperation.Multiply => "Multiplication",
+			MathOperation.Subtract => "Subtraction",
+			MathOperation.SubtractOverTwo => "SubtractionOverTwo",
 			_ => throw new ArgumentException($"Unknown MathOperation: {mathOperation}")
 		};
 	}

@@ -1,4 +1,3 @@
-using NationalInstruments.InstrumentFramework.Scope.Configurations;
 using NationalInstruments.InstrumentFramework.TestStandIntegration;
 
 using System.Collections.Generic;

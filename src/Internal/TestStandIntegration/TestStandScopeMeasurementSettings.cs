@@ -3,6 +3,7 @@ using System;
 using NationalInstruments.InstrumentFramework.TestStandIntegration;
 using NationalInstruments.InstrumentFramework.Scope.Measurement;
 using NationalInstruments.InstrumentFramework.Scope;
+using NationalInstruments.InstrumentFramework.Converters;
 
 namespace NationalInstruments.InstrumentFramework.Scope.Internal.TestStandIntegration
 {
@@ -105,7 +106,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.TestStandIntegr
             {
                 case NationalInstruments.InstrumentFramework.Scope.AcquisitionMode.Sample: return "Sample";
                 case NationalInstruments.InstrumentFramework.Scope.AcquisitionMode.PeakDetect: return "PeakDetect";
-                case NationalInstruments.InstrumentFramework.Scope.AcquisitionMode.Average: return "Average";
+                case NationalInstruments.InstrumentFramework.Scope.AcquisitionMode.Averaging: return "Average";
                 default:
                     throw new ArgumentException($"Unknown AcquisitionMode: {acquisitionMode}");
             }

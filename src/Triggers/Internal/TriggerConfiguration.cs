@@ -77,7 +77,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             // gives (2^36 - 1) / 1e9 = 68.719476735 s, floored to 68.719 s. This caps GlitchWidth
             // and the width thresholds.
             _maxTimeInSeconds = Math.Floor((Math.Pow(2, 36) - 1) / deviceCapabilities.TimingCapabilities.MaximumRealTimeSampleRate * 1000) / 1000;
-            ChannelToTriggerSourceDictionary = new Dictionary<string, Internal.Channel>();
+            ChannelToTriggerSourceDictionary = new Dictionary<string, Scope.Internal.Channel>();
             _deviceCapabilities = deviceCapabilities;
             _pinMapService = pinMapService;
             _forSimulatedDevice = forSimulatedDevice;
@@ -118,7 +118,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
 
         #region ITriggerConfiguration
 
-        public IDictionary<string, Internal.Channel> ChannelToTriggerSourceDictionary { get; }
+        public IDictionary<string, Scope.Internal.Channel> ChannelToTriggerSourceDictionary { get; }
 
         public IEnumAttribute<string> AnalogSource { get; private set; }
 
@@ -1090,7 +1090,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             ChangeAvailabilityOfAllAttributes(false);
             switch (currentTriggerType)
             {
-                case TriggerType.AnalogEdgeTrigger:
+                case TriggerType.AnalogEdge:
                     MarkAnalogEdgeAttributesAvailable();
                     break;
                 case TriggerType.Glitch:
@@ -1101,7 +1101,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
                     // Hysteresis adds one attribute to the analog-edge set.
                     Hysteresis.MarkAvailable();
                     break;
-                case TriggerType.DigitalEdgeTrigger:
+                case TriggerType.Digital:
                     MarkDigitalEdgeAttributesAvailable();
                     break;
                 case TriggerType.Runt:
@@ -1462,7 +1462,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             // External sources get their own coupling set.
             var supportedPairs = GetSupportedTriggerCouplingPairs(_externalTriggerSources.Contains(source));
             // DC is used when offered, else the first key.
-            _defaultCoupling = Internal.Utilities.PreferredOrFirstValue(TriggerCoupling.DC, supportedPairs.Keys);
+            _defaultCoupling = Scope.Internal.Utilities.PreferredOrFirstValue(TriggerCoupling.DC, supportedPairs.Keys);
             if (Coupling is null)
             {
                 Coupling = AttributeFactory.CreateEnumAttribute(AttributeAccessBehavior.MonitorModeReadOnly,
@@ -1483,7 +1483,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
         {
             var formatter = NumericValueFormatterFactory.CreateSignificantDigitsDoubleValueFormatter(
                 UnitsFactory.CreateMetricUnits(Units.Voltage,
-                Constants.SupportedPrefixesForVoltageAttributes.ToArray()),
+                Scope.Internal.Constants.SupportedPrefixesForVoltageAttributes.ToArray()),
                 4,
                 MetricValueFormat.Number);
 
@@ -1507,7 +1507,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
         {
             var formatter = NumericValueFormatterFactory.CreateSignificantDigitsDoubleValueFormatter(
                 UnitsFactory.CreateMetricUnits(Converters.Units.Time,
-                Constants.SupportedPrefixesForTimeAttributes.ToArray()),
+                Scope.Internal.Constants.SupportedPrefixesForTimeAttributes.ToArray()),
                 5,
                 MetricValueFormat.Number);
 
@@ -1521,7 +1521,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
         {
             var formatter = NumericValueFormatterFactory.CreateSignificantDigitsDoubleValueFormatter(
                 UnitsFactory.CreateMetricUnits(Units.Voltage,
-                Constants.SupportedPrefixesForVoltageAttributes.ToArray()),
+                Scope.Internal.Constants.SupportedPrefixesForVoltageAttributes.ToArray()),
                 5,
                 MetricValueFormat.Number);
 
@@ -1550,7 +1550,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
         {
             var formatter = NumericValueFormatterFactory.CreateSignificantDigitsDoubleValueFormatter(
                 UnitsFactory.CreateMetricUnits(Converters.Units.Voltage,
-                Constants.SupportedPrefixesForVoltageAttributes.ToArray()),
+                Scope.Internal.Constants.SupportedPrefixesForVoltageAttributes.ToArray()),
                 4,
                 MetricValueFormat.Number);
 
@@ -1580,7 +1580,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
         {
             var formatter = NumericValueFormatterFactory.CreateSignificantDigitsDoubleValueFormatter(
                 UnitsFactory.CreateMetricUnits(Converters.Units.Time,
-                Constants.SupportedPrefixesForTimeAttributes.ToArray()),
+                Scope.Internal.Constants.SupportedPrefixesForTimeAttributes.ToArray()),
                 5,
                 MetricValueFormat.Number);
 
@@ -1610,7 +1610,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
         {
             var formatter = NumericValueFormatterFactory.CreateSignificantDigitsDoubleValueFormatter(
                 UnitsFactory.CreateMetricUnits(Converters.Units.Voltage,
-                Constants.SupportedPrefixesForVoltageAttributes.ToArray()),
+                Scope.Internal.Constants.SupportedPrefixesForVoltageAttributes.ToArray()),
                 4,
                 MetricValueFormat.Number);
 
@@ -1820,7 +1820,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             };
         }
 
-        private Internal.Channel GetCurrentChannel()
+        private Scope.Internal.Channel GetCurrentChannel()
         {
             ChannelToTriggerSourceDictionary.TryGetValue(AnalogSource.CurrentValue, out var currentChannel);
             return currentChannel;
@@ -1835,7 +1835,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             return !memento.MonitorMode.CurrentValue.IsWaitingForSessions(memento.DebugStatus.CurrentValue) && !memento.MonitorMode.CurrentValue.IsMonitorMode(memento.DebugStatus.CurrentValue);
         }
 
-        private IVerticalRange GetVerticalRange(Internal.Channel channel)
+        private IVerticalRange GetVerticalRange(Scope.Internal.Channel channel)
         {
             if (channel != null)
                 return channel.VerticalRange.CurrentValue;

@@ -2,9 +2,6 @@ using Newtonsoft.Json.Linq;
 using NationalInstruments.InstrumentFramework.Scope.Internal;
 using NationalInstruments.InstrumentFramework.Scope.Resources;
 using NationalInstruments.InstrumentFramework.Scope.Triggers.Internal;
-using NationalInstruments.InstrumentFramework.Scope.ViewModel;
-using NationalInstruments.InstrumentFramework.Scope.ViewModel.Internal;
-using NationalInstruments.InstrumentFramework.Scope.ViewModel.Internal.Builders;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -25,7 +22,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Immediate,
             NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Hysteresis,
             NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Digital,
-            NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.AnalogWindow,
+            NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Window,
             NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Software,
             NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Width,
             NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Runt,
@@ -504,7 +501,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
                     case NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Width:
                         result[triggerType] = TriggerBehaviorDelegateFactory.CreateWidthBehaviorDelegate(triggerConfiguration);
                         break;
-                    case NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.AnalogWindow:
+                    case NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Window:
                         result[triggerType] = TriggerBehaviorDelegateFactory.CreateWindowBehaviorDelegate(triggerConfiguration);
                         break;
                     case NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Software:
@@ -561,6 +558,32 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
                 enumValuePairs, NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.RunMode.Running);
         }
 
+        private static IDoubleAttribute CreateTriggerDelayAttribute()
+        {
+            int maximumNumberOfSignificantDigits = 5;
+            List<MetricPrefix> validMetricPrefixes = new List<MetricPrefix>()
+            {
+                MetricPrefix.Milli,
+                MetricPrefix.Micro,
+                MetricPrefix.Nano,
+                MetricPrefix.Pico
+            };
+
+            var triggerDelayFormatter = NumericValueFormatterFactory.CreateSignificantDigitsDoubleValueFormatter(
+                UnitsFactory.CreateMetricUnits(Units.Seconds, validMetricPrefixes),
+                maximumNumberOfSignificantDigits,
+                MetricValueFormat.ScientificNotation);
+
+            return AttributeFactory.CreateDoubleAttribute(
+                AttributeAccessBehavior.AlwaysReadOnly,
+                UpdateBehavior.CheckOnReadWhenRunning,
+                new HelpSource("Scope.Triggers.TriggerDelay"),
+                double.NegativeInfinity,
+                double.PositiveInfinity,
+                DefaultDelay,
+                triggerDelayFormatter);
+        }
+
         private static bool TriggerTypeIsImmediateOrSoftware(TriggerType triggerType) =>
             triggerType == NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Immediate ||
             triggerType == NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Software;
@@ -615,7 +638,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             {
                 case NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.AnalogEdge:
                     return new EnumValueInformation(Strings.AnalogEdge);
-                case NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.AnalogWindow:
+                case NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Window:
                     return new EnumValueInformation(Strings.AnalogWindow);
                 case NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerType.Digital:
                     return new EnumValueInformation(Strings.DigitalEdge);

@@ -2,7 +2,6 @@ using NationalInstruments.InstrumentFramework.Core;
 using NationalInstruments.InstrumentFramework.Core.Widgets;
 using NationalInstruments.InstrumentFramework.Devices_Internal;
 using NationalInstruments.InstrumentFramework.Plugins;
-using NationalInstruments.InstrumentFramework.Scope.Core;
 using NationalInstruments.InstrumentFramework.Scope.Internal;
 using NationalInstruments.Core;
 using System.Windows;

@@ -245,10 +245,10 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             {
                 switch (_triggerSettings.TriggerType.CurrentValue)
                 {
-                    case TriggerType.Edge:
+                    case TriggerType.AnalogEdge:
                         triggerLevelHandleIsEnabled = true;
                         break;
-                    case TriggerType.FilteredHardwareAverageBlindnessMask:
+                    case TriggerType.Glitch:
                         triggerLevelHandleIsEnabled = true;
                         break;
                     case TriggerType.Hysteresis:
@@ -259,7 +259,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
                         runtThresholdOneHandleIsEnabled = true;
                         runtThresholdTwoHandleIsEnabled = true;
                         break;
-                    case TriggerType.Slope:
+                    case TriggerType.Width:
                         triggerLevelHandleIsEnabled = true;
                         break;
                     case TriggerType.Window:

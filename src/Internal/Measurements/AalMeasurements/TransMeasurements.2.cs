@@ -6,7 +6,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements.Aa
     /// </summary>
     internal abstract class TransMeasurements
     {
-        protected TransMeasurements(double[] waveform, Measurement.IMeasurementSettings settings, double startTime, double sampleInterval, int polarity)
+        protected TransMeasurements(double[] waveform, Scope.Measurement.IMeasurementSettings settings, double startTime, double sampleInterval, int polarity)
         {
             // One call fills every transition value together. Subclasses only read the stored
             // properties and never recompute them.

@@ -2,7 +2,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements.Aa
 {
     internal sealed class TwoChannelDeltaTimeMeasurement : DeltaTimeMeasurement
     {
-        public TwoChannelDeltaTimeMeasurement(double[] waveform, double[] otherWaveform, Measurement.IMeasurementSettings settings, double startTime, double sampleInterval, int firstEdgeValue, int secondEdgeValue)
+        public TwoChannelDeltaTimeMeasurement(double[] waveform, double[] otherWaveform, Scope.Measurement.IMeasurementSettings settings, double startTime, double sampleInterval, int firstEdgeValue, int secondEdgeValue)
         {
             // Both waveforms use identical settings and edge values, so the two reference times
             // are comparable. Only the fourth output, the edge time to reference, is kept from

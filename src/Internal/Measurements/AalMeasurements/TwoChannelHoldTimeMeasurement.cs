@@ -2,7 +2,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements.Aa
 {
     internal sealed class TwoChannelHoldTimeMeasurement : HoldTimeMeasurement
     {
-        public TwoChannelHoldTimeMeasurement(double[] waveform, double[] otherWaveform, Measurement.IMeasurementSettings settings, double startTime, double sampleInterval)
+        public TwoChannelHoldTimeMeasurement(double[] waveform, double[] otherWaveform, Scope.Measurement.IMeasurementSettings settings, double startTime, double sampleInterval)
         {
             // The argument order is swapped on purpose: hold time is computed as setup time with
             // the two channels exchanged.

@@ -2,7 +2,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements.Aa
 {
     internal sealed class TwoChannelSetupTimeMeasurement : SetupTimeMeasurement
     {
-        public TwoChannelSetupTimeMeasurement(double[] waveform, double[] otherWaveform, Measurement.IMeasurementSettings settings, double startTime, double sampleInterval)
+        public TwoChannelSetupTimeMeasurement(double[] waveform, double[] otherWaveform, Scope.Measurement.IMeasurementSettings settings, double startTime, double sampleInterval)
         {
             // Only the early and late signal times are used; the first two outputs are discarded.
             SfpAalMeasurements.ComputeSetupTimeMeasurements(
