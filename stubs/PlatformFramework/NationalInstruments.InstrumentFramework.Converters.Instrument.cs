@@ -363,7 +363,7 @@ namespace NationalInstruments.InstrumentFramework.Converters
             }
 
             var name = string.Format(ChannelNameFormat, nameIndex);
-            var alias = string.Format(ChannelAliasFormat, nameIndex);
+            var alias = string.Format(ChannelAliasFormat, "CH", nameIndex);
             var created = CreateChannel(name, alias, channelIndex, this, specification);
             if (created is BaseChannel baseChannel)
             {
