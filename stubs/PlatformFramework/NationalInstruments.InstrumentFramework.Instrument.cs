@@ -53,16 +53,17 @@ namespace NationalInstruments.InstrumentFramework
 
     public static class UpdateBehaviorExtensions
     {
+        // IndicatorValueImmediately and GraphOnly only say how the view follows (at once, or the graph first):
+        // the driver still takes the value. DoNothing (no flag) is a plain driver update.
         private const UpdateBehavior ImmediateKinds =
             UpdateBehavior.Immediate | UpdateBehavior.SoftwareImmediate | UpdateBehavior.ControlValueImmediately |
-            UpdateBehavior.IndicatorValueImmediately | UpdateBehavior.GraphOnly | UpdateBehavior.NotifyVisualizers |
-            UpdateBehavior.FetchVisualizers | UpdateBehavior.NotifyConfigurationPanel | UpdateBehavior.Unsynchronized |
-            UpdateBehavior.NoUpdates | UpdateBehavior.CommitMeasurements;
+            UpdateBehavior.NotifyVisualizers | UpdateBehavior.FetchVisualizers | UpdateBehavior.NotifyConfigurationPanel |
+            UpdateBehavior.Unsynchronized | UpdateBehavior.NoUpdates | UpdateBehavior.CommitMeasurements;
 
         /// <summary>True when a change with this behavior needs no driver reconfiguration.</summary>
         public static bool IsImmediate(this UpdateBehavior behavior)
         {
-            return behavior == UpdateBehavior.DoNothing || (behavior & ~ImmediateKinds) == 0;
+            return behavior != UpdateBehavior.DoNothing && (behavior & ~ImmediateKinds) == 0;
         }
     }
 

@@ -40,8 +40,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
         }
 
         /// <summary>
-        /// Only the segment before the first '/' is compared to the old device name: with old "Dev1"
-        /// and new "Scope2", "Dev1/0" becomes "Scope2/0". Sources without a slash are returned unchanged.
+        /// Only the device segment (the first, after a leading '/' for terminals) is compared to the old device name: with
+        /// old "Dev1" and new "Scope2", "Dev1/0" becomes "Scope2/0" and "/Dev1/PFI0" "/Scope2/PFI0". Sources without a slash are returned unchanged.
         /// </summary>
         public static string UpdateTriggerSourceForNewName(string source, string oldDeviceName, string newDeviceName)
         {
@@ -51,12 +51,13 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             }
 
             string[] segments = source.Split('/');
-            if (segments[0] != oldDeviceName)
+            int device = segments[0].Length == 0 ? 1 : 0;
+            if (segments[device] != oldDeviceName)
             {
                 return source;
             }
 
-            segments[0] = newDeviceName;
+            segments[device] = newDeviceName;
             return string.Join("/", segments);
         }
     }
