@@ -83,7 +83,9 @@ namespace Scope.Host
             var parameters = new InstrumentConstructorParameters(DeviceManager, DriverFactory)
             {
                 DeviceListInformation = new DeviceListInformation(new[] { new DeviceIdentifier(deviceName) }),
+                CompositionHost = CompositionHost,
             };
+            NationalInstruments.InstrumentFramework.WorkSequencing.Host.CompositionHost = CompositionHost;
             return (IHostInstrument)factory.CreateInstrument(parameters);
         }
 

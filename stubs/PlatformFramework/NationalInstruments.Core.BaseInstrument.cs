@@ -281,7 +281,11 @@ namespace NationalInstruments.Core
                 {
                     var added = TakePending(_pendingAddedChannels);
                     var information = new UpdateInformation(Enumerable.Empty<IAttribute>(), added, State, true);
-                    InstrumentOperations.UpdateConfiguration(Memento, information, SessionType.Standalone);
+                    if (!IsMonitoring)
+                    {
+                        InstrumentOperations.UpdateConfiguration(Memento, information, CurrentSessionType);
+                    }
+
                     InstrumentOperations.Start(Memento);
                     PollCount = 0;
                     State = InstrumentState.Running;
@@ -470,6 +474,13 @@ namespace NationalInstruments.Core
             return services;
         }
 
+        /// <summary>Monitoring another program's session (or waiting for one): the host only reads it, it writes no configuration.</summary>
+        private bool IsMonitoring => Memento.MonitorMode.CurrentValue.IsMonitorMode(Memento.DebugStatus.CurrentValue)
+            || Memento.MonitorMode.CurrentValue.IsWaitingForSessions(Memento.DebugStatus.CurrentValue);
+
+        /// <summary>The session a configuration is written to: the other program's in control mode, else the instrument's own.</summary>
+        private SessionType CurrentSessionType => Memento.MonitorMode.CurrentValue.IsControlMode(Memento.DebugStatus.CurrentValue) ? SessionType.Control : SessionType.Standalone;
+
         protected virtual void OnPinSiteAwarePreferencesChanged(object sender)
         {
             foreach (var channel in Memento.HardwareChannels.OfType<HardwareChannel<TDriverOperations, TDeviceCapabilities>>())
@@ -595,7 +606,11 @@ namespace NationalInstruments.Core
             }
             else if (fullUpdate)
             {
-                InstrumentOperations.UpdateConfiguration(Memento, information, SessionType.Standalone);
+                if (!IsMonitoring)
+                {
+                    InstrumentOperations.UpdateConfiguration(Memento, information, CurrentSessionType);
+                }
+
                 InstrumentOperations.QueryConfiguration(Memento);
             }
             else

@@ -10,11 +10,12 @@ using Newtonsoft.Json.Linq;
 
 namespace NationalInstruments.InstrumentFramework.Converters
 {
-    /// <summary>Whether the debug session of an instrument is reachable.</summary>
+    /// <summary>Whether the debug session of an instrument is reachable, and whether its owner handed control to the instrument.</summary>
     public enum DebugStatus
     {
         Online = 0,
         Offline = 1,
+        Control = 2,
     }
 
     /// <summary>A device named in a device discovery event or a device list.</summary>
