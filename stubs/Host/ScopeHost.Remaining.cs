@@ -23,7 +23,7 @@ namespace Scope.Host
     public sealed partial class ScopeHost
     {
         /// <summary>The instrument type of a scope in the pin map (the plug-in's channels match only connections of this type).</summary>
-        private const string PinMapScopeInstrumentType = "NIScopeInstrument";
+        public const string PinMapScopeInstrumentType = "NIScopeInstrument";
 
         private ICompositionHost _compositionHost;
         private ComposablePart _featureSetExport;

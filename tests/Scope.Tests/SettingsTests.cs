@@ -162,7 +162,7 @@ namespace Scope.Tests
         [Fact]
         public void TriggerSourcesFollowTheSiteFilterAndADeviceRename()
         {
-            var scope = new PinMapInstrument("Dev1", "NIScopeInstrument");
+            var scope = new PinMapInstrument("Dev1", ScopeHost.PinMapScopeInstrumentType);
             _host.Instrument.QueryService<PinMapService>().Single().LoadPinMap(new[] { new Connection("Clock", 0, scope, "0"), new Connection("Clock", 1, scope, "1") });
             _host.Instrument.OnSiteFilterSettingsChanged(this, 1);
             Assert.Equal("Dev1/1", Trigger.AnalogSource.CurrentValue);
