@@ -52,10 +52,12 @@ namespace NationalInstruments.InstrumentFramework.Debug
 
     public enum InstrumentDebugState
     {
+        /// <summary>No debug session: the instrument runs on its own.</summary>
         Stopped = 0,
-        Standalone = 1,
-        DebugControl = 2,
-        Remote = 3,
+        Standalone = Stopped,
+        /// <summary>A debug session has handed control to the instrument.</summary>
+        Remote = 1,
+        DebugControl = Remote,
     }
 
     /// <summary>Debug state of an instrument, from its monitor mode and the debug session's status.</summary>

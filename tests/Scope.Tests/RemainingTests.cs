@@ -51,8 +51,10 @@ namespace Scope.Tests
             Assert.Equal("2 V", memento.GetHardwareChannels().First().VerticalRange.CurrentValueAsString);
             Assert.Equal(1e6, SampleRate(host.ExternalSession));
 
-            Run(host, "stop", "monitor control", "set Timing TimePerDiv 0.0001");
-            Assert.NotEqual(1e6, SampleRate(host.ExternalSession));
+            // Control mode forces the manual timing override on: the sample rate is set directly.
+            Run(host, "stop", "monitor control", "set Timing SampleRate 2000000");
+            Assert.True(memento.Timing.ManualTimingSettings.ManualOverride.CurrentValue);
+            Assert.Equal(2e6, SampleRate(host.ExternalSession));
 
             Run(host, "monitor on", "session close", "monitor off");
             Assert.False(memento.IsMonitorMode || memento.IsWaitingForSessions);
