@@ -23,7 +23,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
     /// Represents a scope hardware channel.
     /// </summary>
     [Extension(Type = typeof(IScopeChannel))]
-    internal sealed class Channel : HardwareChannel<IDriverOperations, IDeviceCapabilities>, IScopeChannel, ITimeDomainChannel
+    internal sealed class Channel : HardwareChannel<IDriverOperations, IDeviceCapabilities>, IScopeChannel, ITimeDomainChannel, IProvideAttributesCausingPersistenceClear, IProvideAttributesCausingAveragingReset
     {
         #region Private Members
 

@@ -239,7 +239,13 @@ namespace Scope.Host
                 var summary = data.Length == 0 ? "no data" :
                     string.Format(CultureInfo.InvariantCulture, "{0} samples, interval {1:G4} s, min {2:F4}, max {3:F4}, first {4}",
                         data.Length, waveform.SampleInterval, data.Min(), data.Max(), string.Join(" ", data.Take(5).Select(value => value.ToString("F4", CultureInfo.InvariantCulture))));
-                Print($"{channel.Name.CurrentValue}: {summary}");
+                Print($"{Label(channel)}: {summary}");
+                ShowMeasurements(channel.MeasurementCollection);
+            }
+
+            foreach (var channel in Memento.GetFFTChannels().Where(channel => channel.Enabled.CurrentValue))
+            {
+                ShowSpectrum(channel);
             }
         }
 

@@ -92,9 +92,9 @@ namespace NationalInstruments.InstrumentFramework
 
     /// <summary>
     /// The host's base channel: name, alias, enable, plot settings, source and index attributes, the site filter,
-    /// and the exchange of these settings with a configuration.
+    /// and the exchange of these settings with a configuration. Channels sort by their index.
     /// </summary>
-    public abstract class BaseChannel : IChannel, IConfigurationExchange
+    public abstract class BaseChannel : IChannel, IConfigurationExchange, IComparable
     {
         private static readonly IDictionary<int, string> _plotThicknessPairs = Enumerable.Range(1, 5).ToDictionary(value => value, value => value.ToString());
 
@@ -172,6 +172,8 @@ namespace NationalInstruments.InstrumentFramework
         internal string SpecificationFunction { get; set; }
 
         public abstract IChannel Duplicate(IChannelCollection channelCollection);
+
+        public int CompareTo(object obj) => obj is BaseChannel other ? Index.CurrentValue.CompareTo(other.Index.CurrentValue) : 1;
 
         public virtual void OnSiteFilterSettingsChanged(object sender, int chosenSite)
         {
