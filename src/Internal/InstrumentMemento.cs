@@ -974,13 +974,13 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                                              export,
                                              ChannelQueueManager);
             lexicon.ExchangeConfiguration(container,
-                                             specificLexicon.FFTChannels,
-                                             GetFFTChannels().ToList(),
+                                             specificLexicon.MathChannels,
+                                             GetMathChannels().ToList(),
                                              export,
                                              ChannelQueueManager);
             lexicon.ExchangeConfiguration(container,
-                                             specificLexicon.MathChannels,
-                                             GetMathChannels().ToList(),
+                                             specificLexicon.FFTChannels,
+                                             GetFFTChannels().ToList(),
                                              export,
                                              ChannelQueueManager);
             lexicon.ExchangeConfiguration(container, specificLexicon.DesiredInterpolationMode, DesiredInterpolationMode, export);

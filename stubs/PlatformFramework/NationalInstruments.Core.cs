@@ -9,7 +9,17 @@ namespace NationalInstruments.Core
     {
         private static readonly List<string> _entries = new List<string>();
 
-        public static IReadOnlyList<string> Entries => _entries;
+        /// <summary>A copy of the reports so far (reports may come from several threads).</summary>
+        public static IReadOnlyList<string> Entries
+        {
+            get
+            {
+                lock (_entries)
+                {
+                    return _entries.ToArray();
+                }
+            }
+        }
 
         public static void ReportError(uint code, string message)
         {

@@ -255,7 +255,7 @@ namespace NationalInstruments.InstrumentFramework
 
         /// <summary>
         /// Exchanges a channel list under a key. On import, channels missing from the instrument are added through the
-        /// channel queue manager (software channels; hardware channels are matched by name or position).
+        /// channel queue manager (software channels, under their saved names; hardware channels are matched by name or position).
         /// </summary>
         void ExchangeConfiguration<TChannel>(JContainer container, string key, IList<TChannel> channels, bool export, IChannelQueueManager channelQueueManager)
             where TChannel : IChannel;
@@ -371,7 +371,15 @@ namespace NationalInstruments.InstrumentFramework
                 foreach (var entry in entries.OfType<JObject>())
                 {
                     var function = GetFunction(entry);
-                    existing.Add(channelQueueManager.AddChannel(new ChannelSpecification(function, string.Empty, 0, NationalInstruments.InstrumentFramework.Debug.DevicePresence.InSystem)));
+                    var added = channelQueueManager.AddChannel(new ChannelSpecification(function, string.Empty, 0, NationalInstruments.InstrumentFramework.Debug.DevicePresence.InSystem));
+                    // The re-created channel takes its saved name: other settings (sources, selections) name it.
+                    var savedName = (string)entry[ChannelName];
+                    if (added != null && !string.IsNullOrEmpty(savedName))
+                    {
+                        added.Name.CurrentValue = savedName;
+                    }
+
+                    existing.Add(added);
                 }
             }
 
