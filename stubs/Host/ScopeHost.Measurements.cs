@@ -24,7 +24,7 @@ namespace Scope.Host
         [Command("measure", "<channel> <[-]measurement[=other channel]...>")]
         private void Measure(string[] args)
         {
-            var channel = Resolve(args[0]) as IScopeChannel ?? throw new ArgumentException($"{args[0]} has no measurements");
+            var channel = FindChannel(args[0]) as IScopeChannel ?? throw new ArgumentException($"{args[0]} has no measurements");
             var measurements = channel.MeasurementCollection.Measurements;
             foreach (var request in args.Skip(1).Select(arg => arg.Split('=')))
             {
@@ -32,7 +32,7 @@ namespace Scope.Host
                     ?? throw new ArgumentException($"{args[0]} has no measurement {request[0]}; it has {string.Join(" ", measurements.Select(m => m.Name.Replace(" ", string.Empty)))}");
                 if (request.Length > 1)
                 {
-                    var other = measurement.ShowOtherChannelSettings ? Resolve(request[1]) as ITimeDomainChannel : null;
+                    var other = measurement.ShowOtherChannelSettings ? FindChannel(request[1]) as ITimeDomainChannel : null;
                     if (other == null)
                     {
                         throw new ArgumentException($"{measurement.Name} takes no other channel {request[1]}");
@@ -72,7 +72,7 @@ namespace Scope.Host
         private void AddFft(string[] args)
         {
             VerifyCanAddSoftwareChannel();
-            var source = Resolve(args[0]) as ITimeDomainChannel ?? throw new ArgumentException($"{args[0]} is not a time-domain channel");
+            var source = FindChannel(args[0]) as ITimeDomainChannel ?? throw new ArgumentException($"{args[0]} is not a time-domain channel");
             Instrument.UpdateHardwareWithAction(new UpdateAction(() =>
             {
                 Instrument.ChannelQueueManager.AddChannel(new FFTChannelSpecification(source.Name.CurrentValue));
@@ -99,8 +99,8 @@ namespace Scope.Host
             var operation = Enum.Parse<MathOperation>(args[0], true);
             // The dialog lists its operations in the order of MathOperation.
             dialog.Operation = dialog.Operations.ElementAt((int)operation);
-            dialog.SourceA = dialog.Sources.FirstOrDefault(source => source == Resolve(args[1])) ?? throw new ArgumentException($"{args[1]} is not a source of the dialog");
-            dialog.SourceB = dialog.Sources.FirstOrDefault(source => source == Resolve(args[2])) ?? throw new ArgumentException($"{args[2]} is not a source of the dialog");
+            dialog.SourceA = dialog.Sources.FirstOrDefault(source => source == FindChannel(args[1])) ?? throw new ArgumentException($"{args[1]} is not a source of the dialog");
+            dialog.SourceB = dialog.Sources.FirstOrDefault(source => source == FindChannel(args[2])) ?? throw new ArgumentException($"{args[2]} is not a source of the dialog");
             dialog.CreateChannelCommand.Execute(null);
             var channel = Memento.GetMathChannels().Last();
             Print($"{Label(channel)}: {channel.TierOneIndicatorString.CurrentValue}");
@@ -114,7 +114,7 @@ namespace Scope.Host
         [Command("remove", "<channel>")]
         private void Remove(string[] args)
         {
-            var channel = Resolve(args[0]) as SoftwareChannel;
+            var channel = FindChannel(args[0]) as SoftwareChannel;
             if (channel == null || !channel.CanDeleteChannel(Instrument))
             {
                 throw new ArgumentException($"{args[0]} cannot be removed (only FFT and math channels can)");
@@ -168,12 +168,6 @@ namespace Scope.Host
                 throw new InvalidOperationException("no FFT or math channel can be added now");
             }
         }
-
-        /// <summary>A channel by its name or source (as FindChannel), or an FFT or math channel by its number (F1, M1).</summary>
-        private IChannel Resolve(string name) =>
-            Memento.GetFFTChannels().FirstOrDefault(c => c.ChannelNumber == name) as IChannel
-            ?? Memento.GetMathChannels().FirstOrDefault(c => c.ChannelNumber == name)
-            ?? FindChannel(name);
 
         /// <summary>The channel's name, with its number for an FFT or math channel ("Channel 5 (M1)").</summary>
         private static string Label(IChannel channel) => channel switch

@@ -31,9 +31,7 @@ namespace Scope.Host
         {
             var deviceName = args.Length > 1 ? args[1] : Memento.ActiveDevices.First();
             var configuration = JObject.Parse(File.ReadAllText(args[0]));
-            // The host picks an instrument's devices through the device manager's preferred devices.
             var previousDevices = DeviceManager.PreferredDevices.Select(device => device.Name).ToList();
-            DeviceManager.SetPreferredDevices(new[] { deviceName });
             IHostInstrument instrument = null;
             try
             {

@@ -79,6 +79,8 @@ namespace Scope.Host
         /// <summary>Creates an instrument on the named device through the exported factory, as the host does.</summary>
         public IHostInstrument CreateInstrument(string deviceName)
         {
+            // The host picks an instrument's devices through the device manager's preferred devices.
+            DeviceManager.SetPreferredDevices(new[] { deviceName });
             var factory = Container.GetExportedValues<IInstrumentFactory>().Single();
             var parameters = new InstrumentConstructorParameters(DeviceManager, DriverFactory)
             {
@@ -123,9 +125,11 @@ namespace Scope.Host
         internal IChannel FindChannel(string name) =>
             FindChannelOrDefault(name) ?? throw new ArgumentException($"no channel {name}");
 
-        /// <summary>A channel by its name (Channel 0, FFT1, M1) or by its physical source (Dev1/0).</summary>
+        /// <summary>A channel by its name (Channel 0), its physical source (Dev1/0) or, for an FFT or math channel, its number (F1, M1).</summary>
         private IChannel FindChannelOrDefault(string name) =>
-            Memento.Channels.FirstOrDefault(channel => channel.Name.CurrentValue == name || (channel is IHardwareChannel && channel.Source.CurrentValue == name));
+            Memento.Channels.FirstOrDefault(channel => channel.Name.CurrentValue == name || (channel is IHardwareChannel && channel.Source.CurrentValue == name))
+            ?? Memento.GetFFTChannels().FirstOrDefault(channel => channel.ChannelNumber == name) as IChannel
+            ?? Memento.GetMathChannels().FirstOrDefault(channel => channel.ChannelNumber == name);
 
         /// <summary>
         /// Finds an attribute by its path: an optional channel name, then property names from the memento or the
