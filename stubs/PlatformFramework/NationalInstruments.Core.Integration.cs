@@ -81,14 +81,6 @@ namespace NationalInstruments.Core
             }
         }
 
-        public int GetUsageCount(string key)
-        {
-            lock (_lock)
-            {
-                return _usageCounts.TryGetValue(key, out var count) ? count : 0;
-            }
-        }
-
         public IReadOnlyList<UsageLogEntry> Entries
         {
             get

@@ -15,7 +15,5 @@ namespace NationalInstruments.InstrumentFramework.Controls
             element.SetValue(HelpSourceIdProperty, helpSourceId);
             return element;
         }
-
-        public static string GetHelpSourceId(this DependencyObject element) => (string)element.GetValue(HelpSourceIdProperty);
     }
 }

@@ -596,11 +596,6 @@ namespace NationalInstruments.InstrumentFramework.Converters
             _states.GetOrCreateValue(brush).Mode = mode;
         }
 
-        public static PhosphorMode GetMode(SolidColorBrush brush)
-        {
-            return _states.TryGetValue(brush, out var state) ? state.Mode : default(PhosphorMode);
-        }
-
         public static object GetColorRamp(SolidColorBrush brush)
         {
             return _states.TryGetValue(brush, out var state) ? state.ColorRamp : null;

@@ -63,12 +63,6 @@ namespace NationalInstruments.InstrumentFramework.Converters
 
         public IEnumerable<DeviceIdentificationInformation> DeviceIdentificationInformations =>
             DeviceIdentifiers.Select(device => new DeviceIdentificationInformation(device.Name, device.ProductIdentifier));
-
-        public DevicePresence GetDevicePresence(string deviceName)
-        {
-            var device = DeviceIdentifiers.FirstOrDefault(d => string.Equals(d.Name, deviceName, StringComparison.OrdinalIgnoreCase));
-            return device?.DevicePresence ?? DevicePresence.Missing;
-        }
     }
 
     /// <summary>Decides whether a device discovery event reaches an observer, and how the hardware update after it runs.</summary>
@@ -311,8 +305,6 @@ namespace NationalInstruments.InstrumentFramework.Converters
         }
 
         public IEnumerable<TEvent> Events => _events;
-
-        public IEnumerable<string> SupportedDestinationTerminals => _supportedTerminals;
 
         /// <summary>The destination terminal attribute of the event, or null when the device does not have the event.</summary>
         public IEnumAttribute<string> GetDestinationTerminalAttribute(TEvent synchronizationEvent)

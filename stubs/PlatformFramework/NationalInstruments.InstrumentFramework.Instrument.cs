@@ -217,25 +217,6 @@ namespace NationalInstruments.InstrumentFramework
         }
     }
 
-    public static class AttributeProviderExtensions
-    {
-        /// <summary>
-        /// True when a changed attribute is one the provider lists as clearing the persisted traces: the channels'
-        /// waveforms no longer match the settings and are cleared (with their statistics).
-        /// </summary>
-        public static bool ShouldClearChannels(this IProvideAttributesCausingPersistenceClear provider, IEnumerable<IAttribute> changedAttributes)
-        {
-            Verifier.VerifyArgumentIsNotNull(provider, nameof(provider));
-            if (changedAttributes == null)
-            {
-                return false;
-            }
-
-            var changed = new HashSet<IAttribute>(changedAttributes);
-            return provider.CollectAttributesCausingPersistenceClear().Any(attribute => attribute != null && changed.Contains(attribute));
-        }
-    }
-
     /// <summary>An object that writes its settings to, or reads them from, a configuration container.</summary>
     public interface IConfigurationExchange
     {

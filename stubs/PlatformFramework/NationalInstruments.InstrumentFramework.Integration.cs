@@ -81,10 +81,6 @@ namespace NationalInstruments.InstrumentFramework
             _devices.AddRange(devices);
         }
 
-        public event EventHandler<IDeviceInformation> DeviceAdded;
-
-        public event EventHandler<IDeviceInformation> DeviceRemoved;
-
         public IReadOnlyList<IDeviceInformation> Devices => _devices.ToList();
 
         public IEnumerable<DeviceIdentificationInformation> DeviceIdentificationInformations =>
@@ -92,32 +88,6 @@ namespace NationalInstruments.InstrumentFramework
 
         public IEnumerable<IDeviceInformation> PreferredDevices =>
             _preferredDeviceNames.Select(GetDeviceInformation).Where(device => device != null).ToList();
-
-        public void AddDevice(IDeviceInformation device)
-        {
-            Verifier.VerifyArgumentIsNotNull(device, nameof(device));
-            if (GetDeviceInformation(device.Name) != null)
-            {
-                throw new ArgumentException("A device named " + device.Name + " is already listed.", nameof(device));
-            }
-
-            _devices.Add(device);
-            DeviceAdded?.Invoke(this, device);
-        }
-
-        public bool RemoveDevice(string deviceName)
-        {
-            var device = GetDeviceInformation(deviceName);
-            if (device == null)
-            {
-                return false;
-            }
-
-            _devices.Remove(device);
-            _preferredDeviceNames.RemoveAll(name => string.Equals(name, deviceName, StringComparison.OrdinalIgnoreCase));
-            DeviceRemoved?.Invoke(this, device);
-            return true;
-        }
 
         /// <summary>Chooses the devices an instrument is created for; unknown names are ignored.</summary>
         public void SetPreferredDevices(IEnumerable<string> deviceNames)

@@ -195,8 +195,6 @@ namespace NationalInstruments.Shell
 
             public IGroupViewModelAttribute Parent { get; }
 
-            public bool IsValueEditable => Manual != null && Manual.CurrentValue;
-
             public IEnumerable<IViewModelAttributeActionList> CreateViewModelAttributeActionLists()
             {
                 return Value.CreateViewModelAttributeActionLists();

@@ -32,11 +32,5 @@ namespace NationalInstruments
         {
             _execute(parameter);
         }
-
-        /// <summary>Tells the bound sources that <see cref="CanExecute"/> may give a new answer.</summary>
-        public void RaiseCanExecuteChanged()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
     }
 }
