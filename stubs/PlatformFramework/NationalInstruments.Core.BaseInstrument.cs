@@ -284,6 +284,7 @@ namespace NationalInstruments.Core
                     if (!IsMonitoring)
                     {
                         InstrumentOperations.UpdateConfiguration(Memento, information, CurrentSessionType);
+                        InstrumentOperations.QueryConfiguration(Memento);
                     }
 
                     InstrumentOperations.Start(Memento);
