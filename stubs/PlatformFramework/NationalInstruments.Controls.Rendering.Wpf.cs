@@ -65,20 +65,32 @@ namespace NationalInstruments.Controls.Rendering
         }
     }
 
+    /// <summary>The line and point renderers: they draw the samples against their index, in every render mode.</summary>
+    public abstract class SamplePlotRenderer : PlotRenderer
+    {
+        private static readonly DataRequirements _dataRequirements = new DataRequirements(
+            DataCulling.None,
+            DataDecimation.None,
+            new DataDimension(DataDimensionSource.IndexData, DataDimensionScale.IndependentScale),
+            new DataDimension(DataDimensionSource.SampleData, DataDimensionScale.DependentScale));
+
+        public override SupportedRenderModes SupportedRenderModes =>
+            SupportedRenderModes.Software | SupportedRenderModes.ScreenHardware | SupportedRenderModes.ImageHardware;
+
+        public override DataRequirements GetDataRequirements()
+        {
+            return _dataRequirements;
+        }
+    }
+
     /// <summary>Draws samples as a line of the stroke brush.</summary>
-    public class LinePlotRenderer : PlotRenderer
+    public class LinePlotRenderer : SamplePlotRenderer
     {
         public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register(
             nameof(Stroke), typeof(Brush), typeof(LinePlotRenderer), new PropertyMetadata(Brushes.Black));
 
         public static readonly DependencyProperty StrokeThicknessProperty = DependencyProperty.Register(
             nameof(StrokeThickness), typeof(double), typeof(LinePlotRenderer), new PropertyMetadata(1.0));
-
-        private static readonly DataRequirements _dataRequirements = new DataRequirements(
-            DataCulling.None,
-            DataDecimation.None,
-            new DataDimension(DataDimensionSource.IndexData, DataDimensionScale.IndependentScale),
-            new DataDimension(DataDimensionSource.SampleData, DataDimensionScale.DependentScale));
 
         public Brush Stroke
         {
@@ -90,14 +102,6 @@ namespace NationalInstruments.Controls.Rendering
         {
             get { return (double)GetValue(StrokeThicknessProperty); }
             set { SetValue(StrokeThicknessProperty, value); }
-        }
-
-        public override SupportedRenderModes SupportedRenderModes =>
-            SupportedRenderModes.Software | SupportedRenderModes.ScreenHardware | SupportedRenderModes.ImageHardware;
-
-        public override DataRequirements GetDataRequirements()
-        {
-            return _dataRequirements;
         }
 
         protected override void RenderGraphCore(PlotRenderArgs renderArgs)
@@ -116,7 +120,7 @@ namespace NationalInstruments.Controls.Rendering
     }
 
     /// <summary>Draws each sample as a shape of the given size, filled and stroked.</summary>
-    public class PointPlotRenderer : PlotRenderer
+    public class PointPlotRenderer : SamplePlotRenderer
     {
         public static readonly DependencyProperty FillProperty = DependencyProperty.Register(
             nameof(Fill), typeof(Brush), typeof(PointPlotRenderer), new PropertyMetadata(Brushes.Black));
@@ -132,12 +136,6 @@ namespace NationalInstruments.Controls.Rendering
 
         public static readonly DependencyProperty SizeProperty = DependencyProperty.Register(
             nameof(Size), typeof(Size), typeof(PointPlotRenderer), new PropertyMetadata(new Size(3, 3)));
-
-        private static readonly DataRequirements _dataRequirements = new DataRequirements(
-            DataCulling.None,
-            DataDecimation.None,
-            new DataDimension(DataDimensionSource.IndexData, DataDimensionScale.IndependentScale),
-            new DataDimension(DataDimensionSource.SampleData, DataDimensionScale.DependentScale));
 
         private RenderTargetOptions _options;
 
@@ -169,14 +167,6 @@ namespace NationalInstruments.Controls.Rendering
         {
             get { return (Size)GetValue(SizeProperty); }
             set { SetValue(SizeProperty, value); }
-        }
-
-        public override SupportedRenderModes SupportedRenderModes =>
-            SupportedRenderModes.Software | SupportedRenderModes.ScreenHardware | SupportedRenderModes.ImageHardware;
-
-        public override DataRequirements GetDataRequirements()
-        {
-            return _dataRequirements;
         }
 
         protected override void RenderGraphCore(PlotRenderArgs renderArgs)
