@@ -107,7 +107,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
             // Copies the raw samples into the front of the new array; upsampling then spreads them
             // outward from the end.
-            ResizeData(data.CurrentValue.GetData(), interpolatedData, interpolationInformation.VisibleGraphRangeStartIndex, System.Math.Min(visibleGraphSampleCountWithStride, newSize));
+            ResizeData(data.CurrentValue.GetData(), interpolatedData, interpolationInformation.VisibleGraphRangeStartIndex, System.Math.Min(numberOfSamplesForInterpolation, newSize));
 
             // loop to apply interpolation to each stride length
             for (var strideOffset = 0; strideOffset < stride; strideOffset++)
