@@ -772,10 +772,9 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             if (interpolationMode == InterpolationMode.None)
             {
                 var numberOfSamplesToInterpolate = interpolationInformation.NumberOfSamplesForInterpolation;
-                // The copy length is clamped to the raw sample count. The start index itself is
-                // not clamped, so a start index plus length beyond the data makes Array.Copy
-                // throw.
-                numberOfSamplesToInterpolate = MathUtility.CoerceIntoRange(0, RawData.CurrentValue.SampleCount, numberOfSamplesToInterpolate);
+                // The copy length is clamped to the raw samples left after the start index, so
+                // the copy stays within the data.
+                numberOfSamplesToInterpolate = MathUtility.CoerceIntoRange(0, Math.Max(0, RawData.CurrentValue.SampleCount - interpolationInformation.VisibleGraphRangeStartIndex), numberOfSamplesToInterpolate);
 
                 interpolatedData = new double[numberOfSamplesToInterpolate];
                 Array.Copy(
