@@ -84,10 +84,10 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         /// </summary>
         public static readonly IEnumerable<MetricPrefix> SupportedPrefixesForHertzAttributes = new List<MetricPrefix>
         {
-            MetricPrefix.Pico,
-            MetricPrefix.Femto,
-            MetricPrefix.Atto,
-            MetricPrefix.Zepto
+            MetricPrefix.Giga,
+            MetricPrefix.Mega,
+            MetricPrefix.Kilo,
+            MetricPrefix.None
         };
 
         /// <summary>
