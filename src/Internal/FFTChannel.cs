@@ -24,6 +24,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
     {
         private const string ShortDisplayLetter = "F";
         private readonly FFTChannelMeasurementCollection _measurements;
+        private bool _lastWaveformWasPeakDetect;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="FFTChannel"/> class.
@@ -229,6 +230,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
             //peak detect data holds (max, min) pairs; we take the average of max and min
             //to make it a single value as it is needed for FFT
+            _lastWaveformWasPeakDetect = acquisitionMode == AcquisitionMode.PeakDetect;
             if (acquisitionMode == AcquisitionMode.PeakDetect)
             {
                 // Peak-detect data holds (max, min) pairs, so the collection has half as many
@@ -272,9 +274,10 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             // untouched.
             if (samples.Any())
             {
-                // This uses the raw sample count; in peak-detect mode that is twice the count the
-                // FFT used, so the value differs from the plotted bin width.
-                double xIncrement = sampleRate / samples.Length;
+                // This uses the same sample count the FFT used, so in peak-detect mode the (max, min)
+                // pairs are counted once and the value matches the plotted bin width.
+                int sampleCount = _lastWaveformWasPeakDetect ? samples.Length / PeakDetectDataCollection.PointsPerPeakDetectSample : samples.Length;
+                double xIncrement = sampleRate / sampleCount;
                 _measurements.Update(Waveform.CurrentValue.GetData(), xIncrement, units);
             }
         }
