@@ -246,12 +246,13 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             if (units != _units)
             {
                 _units = units;
-                // Only measurements in the voltage list change units; the statistics themselves
-                // are left as they are.
+                // Only measurements in the voltage list change units; the statistics are cleared
+                // so samples in the old units are not mixed with the new ones.
                 foreach (ScopeMeasurementType type in _voltageMeasurements)
                 {
                     _measurementForMeasurementType[type].UpdateUnits(UnitsFactory.CreateMetricUnits(units));
                 }
+                ResetStatistics();
             }
         }
     }

@@ -90,6 +90,11 @@ namespace Scope.Tests
             Assert.Equal(10, Value(fft.Name.CurrentValue, "Maximum"), 2);
             Assert.Contains("(F1): spectrum of Channel 0", _output.ToString());
 
+            // other units restart the statistics: dBm values are not mixed with Vrms
+            Run("set FrequencyDomainGraphSettings FFTUnits Vrms", "single");
+            Assert.Equal(1, Statistics(fft.Name.CurrentValue, "Maximum").Count);
+            Assert.Equal(Math.Sqrt(0.5), Value(fft.Name.CurrentValue, "Maximum"), 2);
+
             Run("remove F1");
             Assert.Empty(Memento.GetFFTChannels());
         }
