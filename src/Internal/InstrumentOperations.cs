@@ -508,46 +508,49 @@ namespace  NationalInstruments.InstrumentFramework.Scope.Internal
             // hardware waveforms, and two-channel measurements may read other channels.
             attributeSetter.AddAction(() =>
             {
-                for (int i = 0; i < fetchedWaveforms.Length; ++i)
+                lock (instrumentMemento)
                 {
-                    var channel = channels[i];
-                    var fetchedWaveform = fetchedWaveforms[i];
-                    var thumbnailWaveform = thumbnailWaveforms[i];
-                    // A sample interval of zero or less marks a waveform that holds no usable
-                    // data. That channel keeps its previous waveform and measurements.
-                    if (fetchedWaveform.SampleIntervalInSeconds > 0 && thumbnailWaveform.SampleIntervalInSeconds > 0)
+                    for (int i = 0; i < fetchedWaveforms.Length; ++i)
                     {
-                        channel.UpdateHardwareWaveform(fetchedWaveform, instrumentMemento.Timing.TriggerTiming.TriggerTime.CurrentValue);
-                        channel.UpdateThumbnailWaveform(thumbnailWaveform, instrumentMemento.Timing.TriggerTiming.TriggerTime.CurrentValue);
-                        UpdateWaveform(instrumentMemento, channel, instrumentMemento.Timing.ManualTimingSettings.TimingConfigurationIsManual, instrumentMemento.AcquisitionSettings.AveragingCount.CurrentValue);
+                        var channel = channels[i];
+                        var fetchedWaveform = fetchedWaveforms[i];
+                        var thumbnailWaveform = thumbnailWaveforms[i];
+                        // A sample interval of zero or less marks a waveform that holds no usable
+                        // data. That channel keeps its previous waveform and measurements.
+                        if (fetchedWaveform.SampleIntervalInSeconds > 0 && thumbnailWaveform.SampleIntervalInSeconds > 0)
+                        {
+                            channel.UpdateHardwareWaveform(fetchedWaveform, instrumentMemento.Timing.TriggerTiming.TriggerTime.CurrentValue);
+                            channel.UpdateThumbnailWaveform(thumbnailWaveform, instrumentMemento.Timing.TriggerTiming.TriggerTime.CurrentValue);
+                            UpdateWaveform(instrumentMemento, channel, instrumentMemento.Timing.ManualTimingSettings.TimingConfigurationIsManual, instrumentMemento.AcquisitionSettings.AveragingCount.CurrentValue);
+                        }
                     }
-                }
 
-                // Disabled hardware channels are cleared here, so a channel that is turned off
-                // does not keep showing a stale trace.
-                foreach (var channel in instrumentMemento.GetHardwareChannels().Where(ch => !ch.Enabled.CurrentValue))
-                {
-                    channel.ClearWaveformAndMeasurements();
-                }
-
-                // Here updateFFT is true: FFT channels are recomputed only on a real fetch, not
-                // when immediate attributes change.
-                UpdateSoftwareChannelWaveforms(instrumentMemento, true);
-
-                // This second pass measures only channels whose waveform was updated above, using
-                // the same sample-interval check.
-                for (int i = 0; i < fetchedWaveforms.Length; ++i)
-                {
-                    var channel = channels[i];
-                    var fetchedWaveform = fetchedWaveforms[i];
-                    var thumbnailWaveform = thumbnailWaveforms[i];
-                    if (fetchedWaveform.SampleIntervalInSeconds > 0 && thumbnailWaveform.SampleIntervalInSeconds > 0)
+                    // Disabled hardware channels are cleared here, so a channel that is turned off
+                    // does not keep showing a stale trace.
+                    foreach (var channel in instrumentMemento.GetHardwareChannels().Where(ch => !ch.Enabled.CurrentValue))
                     {
-                        UpdateMeasurements(instrumentMemento, channel, true);
+                        channel.ClearWaveformAndMeasurements();
                     }
-                }
 
-                UpdateSoftwareChannelMeasurements(instrumentMemento, true, true);
+                    // Here updateFFT is true: FFT channels are recomputed only on a real fetch, not
+                    // when immediate attributes change.
+                    UpdateSoftwareChannelWaveforms(instrumentMemento, true);
+
+                    // This second pass measures only channels whose waveform was updated above, using
+                    // the same sample-interval check.
+                    for (int i = 0; i < fetchedWaveforms.Length; ++i)
+                    {
+                        var channel = channels[i];
+                        var fetchedWaveform = fetchedWaveforms[i];
+                        var thumbnailWaveform = thumbnailWaveforms[i];
+                        if (fetchedWaveform.SampleIntervalInSeconds > 0 && thumbnailWaveform.SampleIntervalInSeconds > 0)
+                        {
+                            UpdateMeasurements(instrumentMemento, channel, true);
+                        }
+                    }
+
+                    UpdateSoftwareChannelMeasurements(instrumentMemento, true, true);
+                }
             });
 
             var acquisitionSettings = instrumentMemento.AcquisitionSettings;
