@@ -223,7 +223,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                     // In interpolation mode Auto, we interpolate only if we have sparse data (more data than pixels).
                     // My multiple zoom levels, if we have more data than pixels it can still be acceptable especially if the data is smooth (less noisy).
                     // But in this mode, we prefer to interpolate and show smooth waveform just in case.
-                    !sparseData ||
+                    sparseData ||
 
                     // If the acquisition mode (or the driver) decided to use high sample rate (LvIFlat, RIS), then the dataset is usually set through a fixed list of sample rates.
                     // The user is not allowed to use any sample rate that they want to use unless interpolation mode is set to On.
