@@ -211,12 +211,22 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             CustomGatingPosition1.CurrentValue = DefaultCustomGatingPosition1Value;
             CustomGatingPosition2.CurrentValue = DefaultCustomGatingPosition2Value;
             ReferenceLevelUnit.CurrentValue = DefaultReferenceLevelUnit;
+            // The ranges are opened fully first, so no default is limited by a neighbour's old
+            // value, and are rebuilt once all defaults are set.
+            HighReferenceLevelPercentage.UpdateRange(0, 100, UnitsFactory.CreateMetricUnits(Units.Percent));
+            MidReferenceLevelPercentage.UpdateRange(0, 100, UnitsFactory.CreateMetricUnits(Units.Percent));
+            LowReferenceLevelPercentage.UpdateRange(0, 100, UnitsFactory.CreateMetricUnits(Units.Percent));
+            HighReferenceLevelVolts.UpdateRange(double.NegativeInfinity, double.PositiveInfinity, UnitsFactory.CreateMetricUnits(Units.Volt));
+            MidReferenceLevelVolts.UpdateRange(double.NegativeInfinity, double.PositiveInfinity, UnitsFactory.CreateMetricUnits(Units.Volt));
+            LowReferenceLevelVolts.UpdateRange(double.NegativeInfinity, double.PositiveInfinity, UnitsFactory.CreateMetricUnits(Units.Volt));
             HighReferenceLevelPercentage.CurrentValue = DefaultHighReferenceLevelPercentage;
             MidReferenceLevelPercentage.CurrentValue = DefaultMidReferenceLevelPercentage;
             LowReferenceLevelPercentage.CurrentValue = DefaultLowReferenceLevelPercentage;
             HighReferenceLevelVolts.CurrentValue = DefaultHighReferenceLevelVolts;
             MidReferenceLevelVolts.CurrentValue = DefaultMidReferenceLevelVolts;
             LowReferenceLevelVolts.CurrentValue = DefaultLowReferenceLevelVolts;
+            UpdateReferenceLevelPercentageRanges();
+            UpdateReferenceLevelVoltsRanges();
             // The volts defaults change the values, so the step intervals are recomputed to match
             // them.
             UpdateReferenceLevelVoltsIntervals();

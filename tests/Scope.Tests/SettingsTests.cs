@@ -131,7 +131,10 @@ namespace Scope.Tests
             Assert.Equal((TriggerType.AnalogEdge, "Dev1/0", 0.5), (Memento.TriggerSettings.TriggerType.CurrentValue, Trigger.AnalogSource.CurrentValue, Trigger.Level.CurrentValue));
             Assert.Equal((1.25e6, 100000, AcquisitionMode.Sample, SamplingMode.Realtime), Timing());
 
-            Run("stop", "set TriggerSettings TriggerType Window", "pick Dev1/0 200 mV", "default");
+            // reference levels moved up: the default mid level lies below the moved low level
+            Run("stop", "set MeasurementSettings HighReferenceLevelPercentage 80", "set MeasurementSettings MidReferenceLevelPercentage 70", "set MeasurementSettings LowReferenceLevelPercentage 60");
+            Run("set TriggerSettings TriggerType Window", "pick Dev1/0 200 mV", "default");
+            Assert.Equal((90.0, 50.0, 10.0), (Memento.MeasurementSettings.HighReferenceLevelPercentage.CurrentValue, Memento.MeasurementSettings.MidReferenceLevelPercentage.CurrentValue, Memento.MeasurementSettings.LowReferenceLevelPercentage.CurrentValue));
             Assert.Equal((1.0, 0.0, 20e-6), (Channel0.YUnitsPerDiv.CurrentValue, Channel0.VerticalOffset.CurrentValue, Memento.Timing.TimePerDiv.CurrentValue));
             Assert.Equal(new[] { true, false, false, false }, Memento.GetHardwareChannels().Select(channel => channel.Enabled.CurrentValue));
             Assert.Equal((TriggerType.AnalogEdge, 0.0, TriggerMode.Auto), (Memento.TriggerSettings.TriggerType.CurrentValue, Trigger.Level.CurrentValue, Memento.TriggerSettings.TriggerMode.CurrentValue));
