@@ -163,9 +163,11 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         /// <param name="channels">The channels that were updated.</param>
         public void UpdateChannels(IChannelCollection channelCollection, IEnumerable<IChannel> channels)
         {
-            // Updates are treated as additions; AddSources uses Dictionary.Add, which throws for a
-            // channel already present in the sources.
-            OnAddChannels(channelCollection, channels);
+            // Updates are treated as additions for channels not yet present in the sources;
+            // channels already present keep their source and action lists.
+            List<IChannel> newChannels = channels.Where(channel => !(channel is ITimeDomainChannel timeDomainChannel && _sources.ContainsKey(timeDomainChannel))).ToList();
+            OnAddChannels(channelCollection, newChannels);
+            RefreshSources();
         }
 
         #endregion
