@@ -108,6 +108,11 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
         private void CreateChannel(object obj)
         {
+            if (SourceA == null || SourceB == null)
+            {
+                return;
+            }
+
             var updateAction = new UpdateAction(() =>
             {
                 // Sources are passed by their current names, so the new channel refers to the
