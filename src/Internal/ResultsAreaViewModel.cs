@@ -246,12 +246,14 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         private void UpdateViewModelChannels(IChannelCollection channelCollection, IEnumerable<IChannel> channels)
         {
             // Statistics are created first; channels already in the dictionary are skipped there.
-            // Action lists are added with Dictionary.Add, which throws on a channel that already
-            // has one.
+            // Action lists are likewise registered only for channels that do not have one yet.
             CreateStatisticsViewModelsForChannels(channels);
             foreach (var channel in channels.OfType<IScopeChannel>())
             {
-                RegisterAttributeActionListsForChannel(channel);
+                if (!_attributeActionListsForChannel.ContainsKey(channel))
+                {
+                    RegisterAttributeActionListsForChannel(channel);
+                }
             }
 
             NotifyPropertyChanged(nameof(DisplayedMeasurements));
