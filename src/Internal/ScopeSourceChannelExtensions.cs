@@ -83,7 +83,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             // A math channel with no sources, or sources with no shared sites, falls back to all
             // sites; this also keeps the First() calls in the caller from throwing on an empty
             // list.
-            return sites.Any() ? sites : IDigitalSource.AllMappedSitesPseudoSite.ToEnumerable();
+            return sites != null && sites.Any() ? sites : IDigitalSource.AllMappedSitesPseudoSite.ToEnumerable();
         }
     }
 }
