@@ -44,7 +44,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                     ResetTriggerPositionAndViewport();
                 })
             };
-            HysteresisHandle = new HandleViewModel(instrumentViewModel, triggers.TriggerConfiguration.Hysteresis, () => ConvertTriggerLevelToHandlePosition(triggers.TriggerConfiguration.GetDefaultHysteresis()), ConvertHysteresisToHandlePosition, ConvertHandlePositionToHysteresis)
+            HysteresisHandle = new HandleViewModel(instrumentViewModel, triggers.TriggerConfiguration.Hysteresis, () => ConvertHysteresisToHandlePosition(triggers.TriggerConfiguration.GetDefaultHysteresis()), ConvertHysteresisToHandlePosition, ConvertHandlePositionToHysteresis)
             {
                 Text = Strings.HysteresisCharacter
             };
