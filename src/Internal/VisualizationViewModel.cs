@@ -154,9 +154,10 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             var list0 = AttributeActionListFactory.CreateViewModelAttributeActionList(NotifyPropertyChanged);
             list0.Add(instrumentMemento.MonitorMode, NotifyMonitorModeProperties);
             list0.Add(instrumentMemento.DebugStatus, NotifyMonitorModeProperties);
-            // Only the time display persistence mode is watched here, so a change made only to the
-            // frequency display does not re-evaluate the timer until the time mode next changes.
+            // Both the time and frequency display persistence modes are watched here, so a change
+            // to either display re-evaluates the timer.
             list0.Add(instrumentMemento.TimeDisplay.DisplayPersistenceMode, UpdateInfinitePersistenceTimer);
+            list0.Add(instrumentMemento.FrequencyDisplay.DisplayPersistenceMode, UpdateInfinitePersistenceTimer);
 
             _instrumentViewModel.AddAttributeActionList(list0);
         }
