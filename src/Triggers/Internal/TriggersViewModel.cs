@@ -46,7 +46,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             };
 
             HysteresisHandle = new HandleViewModel(instrumentViewModel, _triggerSettings.TriggerConfiguration.Hysteresis,
-                () => ConvertTriggerLevelToHandlePosition(_triggerSettings.TriggerConfiguration.GetDefaultHysteresis()),
+                () => ConvertHysteresisToHandlePosition(_triggerSettings.TriggerConfiguration.GetDefaultHysteresis()),
                 ConvertHysteresisToHandlePosition, ConvertHandlePositionToHysteresis)
             { Text = Resources.Strings.HysteresisCharacter };
 
