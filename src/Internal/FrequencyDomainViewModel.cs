@@ -462,10 +462,15 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
             foreach (var fftChannel in allFFTChannels)
             {
+                // A channel that already has a view model keeps it.
+                if (_channelViewModelForFFTChannels.ContainsKey(fftChannel))
+                {
+                    continue;
+                }
+
                 var attributeActionList = CollectChannelAttributeNotificationList(fftChannel);
                 _instrumentViewModel.AddAttributeActionList(attributeActionList);
 
-                // Dictionary.Add throws if the same channel is added twice.
                 _channelViewModelAttributeActionListLookup.Add(fftChannel, attributeActionList);
                 Visibility plotVisiblity = PlotVisibilityTool.VisibilityForBooleanValue(fftChannel.PlotVisible.CurrentValue);
                 var plotViewModel = new PlotViewModel(PlotRendererUtilities.CreateLinePlotRenderer(fftChannel.PlotColor.CurrentValue, fftChannel.PlotThickness.CurrentValue), plotVisiblity);

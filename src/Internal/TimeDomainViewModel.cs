@@ -1637,6 +1637,12 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
 			foreach (var channel in timeDomainChannels)
 			{
+				// A channel that already has a view model keeps it.
+				if (_channelViewModelForTimeDomainChannels.ContainsKey(channel))
+				{
+					continue;
+				}
+
 				// Register the view model action list before the view model is created.
 				IViewModelAttributeActionList channelViewModelAttributeActionList = CollectAttributeNotificationListForChannel(channel);
 				_instrumentViewModel.AddAttributeActionList(channelViewModelAttributeActionList);
