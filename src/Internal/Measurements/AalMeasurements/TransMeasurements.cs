@@ -1,94 +1,58 @@
-using NationalInstruments.InstrumentFramework.Scope.Measurement;
-
 namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements.AalMeasurements
 {
-    internal sealed class RisingTransMeasurements : TransMeasurements
-    {
-        /// <summary>
-        /// Polarity 1 selects the rising-transition computation. Rise rate and rise time are the
-        /// shared slope and duration under that polarity.
-        /// </summary>
-        public RisingTransMeasurements(double[] waveform,
-                                       IMeasurementSettings settings,
-                                       double startTime,
-                                       double sampleInterval)
-            : base(waveform, settings, startTime, sampleInterval, 1)
-        {
-        }
-
-        /// <summary>
-        /// Gets RiseRate of the waveform.
-        /// </summary>
-        public double RiseRate => Slope;
-
-        /// <summary>
-        /// Gets RiseTime of the waveform.
-        /// </summary>
-        public double RiseTime => TransDuration;
-
-        /// <summary>
-        /// Gets LowRefVal of the waveform.
-        /// </summary>
-        public new double LowRefVal => base.LowRefVal;
-
-        /// <summary>
-        /// Gets MidRefVal of the waveform.
-        /// </summary>
-        public new double MidRefVal => base.MidRefVal;
-
-        /// <summary>
-        /// Gets HighRefVal of the waveform.
-        /// </summary>
-        public new double HighRefVal => base.HighRefVal;
-
-        /// <summary>
-        /// Gets PositivePreshoot of the waveform.
-        /// </summary>
-        public double PositivePreshoot => PreOverShoot;
-
-        /// <summary>
-        /// Gets PositiveOvershoot of the waveform.
-        /// </summary>
-        public double PositiveOvershoot => OverShoot;
-    }
-
     /// <summary>
-    /// The Falling Transition Measurement Entity is the data type which contains the information related to Falling Transition Measurements.
+    /// Base for edge-transition results: all nine values are computed once in the constructor and
+    /// exposed read-only to subclasses, so they always describe the same waveform and polarity.
     /// </summary>
-    internal sealed class FallingTransMeasurements : TransMeasurements, IFallingTransMeasurements
+    internal abstract class TransMeasurements
     {
-        /// <summary>
-        /// Constructor for Falling Transition Measurement Entity.
-        /// </summary>
-        /// <param name="waveform"></param> Input waveform
-        /// <param name="settings"></param> Input settings
-        public FallingTransMeasurements(double[] waveform, 
-                                        IMeasurementSettings settings,
-                                        double startTime,
-                                        double sampleInterval)
-            : base(waveform, settings, startTime, sampleInterval, 0)
+        protected TransMeasurements(double[] waveform, Scope.Measurement.IMeasurementSettings settings, double startTime, double sampleInterval, int polarity)
         {
+            // One call fills every transition value together. Subclasses only read the stored
+            // properties and never recompute them.
+            SfpAalMeasurements.ComputeTransMeasurements(
+                waveform, 
+                settings, 
+                startTime, 
+                sampleInterval, 
+                polarity, 
+                out double slope, 
+                out double transDuration, 
+                out double lowRefVal, 
+                out double midRefVal, 
+                out double highRefVal, 
+                out double preOverShoot, 
+                out double preUnderShoot, 
+                out double overShoot, 
+                out double underShoot);
 
+            this.Slope = slope;
+            this.TransDuration = transDuration;
+            this.LowRefVal = lowRefVal;
+            this.MidRefVal = midRefVal;
+            this.HighRefVal = highRefVal;
+            this.PreOverShoot = preOverShoot;
+            this.PreUnderShoot = preUnderShoot;
+            this.OverShoot = overShoot;
+            this.UnderShoot = underShoot;
         }
 
-        /// <summary>
-        /// Gets the FallRate of the waveform. 
-        /// </summary>
-        public double FallRate => Slope;
+        protected double Slope { get; }
 
-        /// <summary>
-        /// Gets the FallTime of the waveform.
-        /// </summary>
-        public double FallTime => TransDuration;
+        protected double TransDuration { get; }
 
-        /// <summary>
-        /// Gets the NegativeUndershoot of the waveform.
-        /// </summary>
-        public double NegativeUndershoot => PreUnderShoot;
+        protected double LowRefVal { get; }
 
-        /// <summary>
-        /// Gets the NegativeOvershoot of the waveform.
-        /// </summary>
-        public double NegativeOvershoot => UnderShoot;
+        protected double MidRefVal { get; }
+
+        protected double HighRefVal { get; }
+
+        protected double PreOverShoot { get; }
+
+        protected double PreUnderShoot { get; }
+
+        protected double OverShoot { get; }
+
+        protected double UnderShoot { get; }
     }
 }
