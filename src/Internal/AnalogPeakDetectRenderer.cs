@@ -165,26 +165,24 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             var renderTarget = renderArgs.RenderTarget;
             if (FillArea)
             {
-                // Construct min, max and avg bufferss.
-                double[] minimum = new double[count];
-                double[] average = new double[count];
-                double[] maximum = new double[count];
+                // Construct x, min and max buffers.
+                double[] minimums = new double[count];
+                double[] maximums = new double[count];
+                double[] xValues = new double[count];
                 int nextIndex = 0;
                 for (int i = start; i <= end; i++)
                 {
-                    // The x positions are stored in the array named maximum, the y minimums in
-                    // minimum, and the y maximums in the array named average.
-                    maximum[nextIndex] = minMaxData[i].Minimum;
-                    minimum[nextIndex] = data[i].Minimum;
-                    average[nextIndex] = data[i].Maximum;
+                    xValues[nextIndex] = minMaxData[i].Minimum;
+                    minimums[nextIndex] = data[i].Minimum;
+                    maximums[nextIndex] = data[i].Maximum;
                     nextIndex++;
                 }
 
                 // The pooled buffers are released when the using block ends, so they must not be
                 // kept after DrawArea returns.
-                using (Buffer<double> minXBuffer = BufferPool.Default.GetBuffer(maximum))
-                using (Buffer<double> minBuffer = BufferPool.Default.GetBuffer(minimum))
-                using (Buffer<double> maxBuffer = BufferPool.Default.GetBuffer(average))
+                using (Buffer<double> minXBuffer = BufferPool.Default.GetBuffer(xValues))
+                using (Buffer<double> minBuffer = BufferPool.Default.GetBuffer(minimums))
+                using (Buffer<double> maxBuffer = BufferPool.Default.GetBuffer(maximums))
                 {
                     // The same x buffer is used for both edges, so the band spans the y minimum to
                     // the y maximum at each x.

@@ -1138,8 +1138,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                                                      InstrumentServices);
                 // Passes the sources already used by existing channels. The query is lazy, so it
                 // reflects the channel collection at the time it is enumerated.
-                var inactiveSources = Channels.Select(channel => channel.Source.CurrentValue);
-                return new Channel(hardwareChannelConstructorParameters, inactiveSources, MeasurementSettings, Timing.DataDisplay, ChosenSite);
+                var sourcesInUse = Channels.Select(channel => channel.Source.CurrentValue);
+                return new Channel(hardwareChannelConstructorParameters, sourcesInUse, MeasurementSettings, Timing.DataDisplay, ChosenSite);
             }
         }
 
@@ -1164,18 +1164,18 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                 // them gets the highest of the new indices.
                 addedChannels = addedChannels.OrderByDescending(channel => channel.ZIndex.CurrentValue);
             }
-            int categoryCount = addedChannels.Count();
-            int i = categoryCount;
-            foreach (var category in addedChannels)
+            int addedChannelCount = addedChannels.Count();
+            int i = addedChannelCount;
+            foreach (var channel in addedChannels)
             {
                 i--;
-                category.ZIndex.CurrentValue = i;
+                channel.ZIndex.CurrentValue = i;
             }
-            foreach (var category in existingChannels)
+            foreach (var channel in existingChannels)
             {
                 // Shifts the existing channels up by the number of added channels so that none of
                 // them collides with the range 0..count-1 just given to the added channels.
-                category.ZIndex.CurrentValue += categoryCount;
+                channel.ZIndex.CurrentValue += addedChannelCount;
             }
         }
 

@@ -949,8 +949,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             {
                 // The timing tier-one indicator is created once on first use and kept for the life
                 // of this view model.
-                var customerVisualFactor = new CustomVisualFactory(() => _tierOneIndicatorForTiming ?? (_tierOneIndicatorForTiming = CreateTierOneIndicator(this, memento.Timing.GetTierOneIndicatorAttributes())));
-                memento.Timing.CreateSettingsPanelViewModelAttributes(builder, memento, new CustomVisualFactory(() => TimingView), customerVisualFactor);
+                var tierOneIndicatorVisualFactory = new CustomVisualFactory(() => _tierOneIndicatorForTiming ?? (_tierOneIndicatorForTiming = CreateTierOneIndicator(this, memento.Timing.GetTierOneIndicatorAttributes())));
+                memento.Timing.CreateSettingsPanelViewModelAttributes(builder, memento, new CustomVisualFactory(() => TimingView), tierOneIndicatorVisualFactory);
             }
         }
 
@@ -1002,9 +1002,9 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             {
                 return false;
             }
-            var acquisitionType = instrumentMemento.AcquisitionSettings.CoercedSamplingMode.CurrentValue;
+            var samplingMode = instrumentMemento.AcquisitionSettings.CoercedSamplingMode.CurrentValue;
             return instrument.CanStopInstrument &&
-                    acquisitionType == SamplingMode.Realtime &&
+                    samplingMode == SamplingMode.Realtime &&
                     instrumentMemento.TriggerSettings.TriggerType.CurrentValue != TriggerType.Immediate;
         }
 

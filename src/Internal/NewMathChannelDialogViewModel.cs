@@ -62,13 +62,13 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
             // Only hardware channels that match the user filter are offered as sources; Sort uses
             // the channels' own ordering.
-            var unfilteredSources = ((InstrumentMemento)_instrument.Memento)
+            var sources = ((InstrumentMemento)_instrument.Memento)
                 .GetHardwareChannels()
                 .Where(ch => ch.MatchesUserFilter)
                 .ToList();
             _instrument.QueryService<IPinMapService>().First();
-            unfilteredSources.Sort();
-            _sources = unfilteredSources;
+            sources.Sort();
+            _sources = sources;
 
             // With no sources both are null; with one source, A and B are the same channel, so an
             // operation on a channel with itself is the default.

@@ -1497,8 +1497,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 			{
 				// The channel saved by name in the memento wins. Otherwise the first view model is
 				// used, and assigning it writes its name back to the memento.
-				var thingy = _channelViewModelForTimeDomainChannels.Values.Where(channel => channel.Name == _selectedChannelName.CurrentValue);
-				var selectedChannel = thingy.Any() ? thingy.First() : _channelViewModelForTimeDomainChannels.Values.First();
+				var channelsWithSelectedName = _channelViewModelForTimeDomainChannels.Values.Where(channel => channel.Name == _selectedChannelName.CurrentValue);
+				var selectedChannel = channelsWithSelectedName.Any() ? channelsWithSelectedName.First() : _channelViewModelForTimeDomainChannels.Values.First();
 
 				SelectedChannelViewModel = selectedChannel;
 			}

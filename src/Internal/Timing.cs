@@ -1318,8 +1318,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             else
             {
                 // Nominal mode
-                double recordTime = frequencyDomainGraphSettings.RBW.CurrentValue * recordLength;
-                coercedSampleRate = GetCoercedSampleRate(samplingMode, recordTime, false, channelExpanded);
+                double desiredSampleRateHz = frequencyDomainGraphSettings.RBW.CurrentValue * recordLength;
+                coercedSampleRate = GetCoercedSampleRate(samplingMode, desiredSampleRateHz, false, channelExpanded);
                 double timePerRecord = recordLength / coercedSampleRate;
                 UpdateTimePerDivValues(timePerRecord);
             }

@@ -151,15 +151,15 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         private void RegisterAttributeNotificationLists()
         {
             InstrumentMemento instrumentMemento = _instrumentViewModel.InstrumentMemento;
-            var list0 = AttributeActionListFactory.CreateViewModelAttributeActionList(NotifyPropertyChanged);
-            list0.Add(instrumentMemento.MonitorMode, NotifyMonitorModeProperties);
-            list0.Add(instrumentMemento.DebugStatus, NotifyMonitorModeProperties);
+            var attributeActionList = AttributeActionListFactory.CreateViewModelAttributeActionList(NotifyPropertyChanged);
+            attributeActionList.Add(instrumentMemento.MonitorMode, NotifyMonitorModeProperties);
+            attributeActionList.Add(instrumentMemento.DebugStatus, NotifyMonitorModeProperties);
             // Both the time and frequency display persistence modes are watched here, so a change
             // to either display re-evaluates the timer.
-            list0.Add(instrumentMemento.TimeDisplay.DisplayPersistenceMode, UpdateInfinitePersistenceTimer);
-            list0.Add(instrumentMemento.FrequencyDisplay.DisplayPersistenceMode, UpdateInfinitePersistenceTimer);
+            attributeActionList.Add(instrumentMemento.TimeDisplay.DisplayPersistenceMode, UpdateInfinitePersistenceTimer);
+            attributeActionList.Add(instrumentMemento.FrequencyDisplay.DisplayPersistenceMode, UpdateInfinitePersistenceTimer);
 
-            _instrumentViewModel.AddAttributeActionList(list0);
+            _instrumentViewModel.AddAttributeActionList(attributeActionList);
         }
 
         // The graph PersistenceMode can be changed.

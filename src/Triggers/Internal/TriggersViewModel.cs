@@ -238,8 +238,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             var hysteresisHandleIsEnabled = false;
             var runtThresholdOneHandleIsEnabled = false;
             var runtThresholdTwoHandleIsEnabled = false;
-            var positiveWindowLevelTwoHandleIsEnabled = false;
-            var negativeWindowLevelTwoHandleIsEnabled = false;
+            var windowLevelOneHandleIsEnabled = false;
+            var windowLevelTwoHandleIsEnabled = false;
 
             if (_internalAnalogChannel != null)
             {
@@ -263,8 +263,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
                         triggerLevelHandleIsEnabled = true;
                         break;
                     case TriggerType.Window:
-                        positiveWindowLevelTwoHandleIsEnabled = true;
-                        negativeWindowLevelTwoHandleIsEnabled = true;
+                        windowLevelOneHandleIsEnabled = true;
+                        windowLevelTwoHandleIsEnabled = true;
                         break;
                 }
             }
@@ -273,8 +273,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             HysteresisHandle.IsEnabled = hysteresisHandleIsEnabled;
             RuntThresholdOneHandle.IsEnabled = runtThresholdOneHandleIsEnabled;
             RuntThresholdTwoHandle.IsEnabled = runtThresholdTwoHandleIsEnabled;
-            WindowLevelOneHandle.IsEnabled = positiveWindowLevelTwoHandleIsEnabled;
-            WindowLevelTwoHandle.IsEnabled = negativeWindowLevelTwoHandleIsEnabled;
+            WindowLevelOneHandle.IsEnabled = windowLevelOneHandleIsEnabled;
+            WindowLevelTwoHandle.IsEnabled = windowLevelTwoHandleIsEnabled;
         }
 
         private void UpdateTriggerLevelHandleValueText()
