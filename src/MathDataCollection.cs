@@ -37,8 +37,8 @@ public class MathDataCollection : IWaveformData
     public double[] GetRawData()
     {
         // A new array is built and every sample recalculated on each call.
-        var rawData = new double[((IWaveformData)this).Length];
-        for (var i = 0; i < ((IWaveformData)this).Length; i++)
+        var rawData = new double[Length];
+        for (var i = 0; i < Length; i++)
         {
             rawData[i] = Calculate(_waveformSourceA[i], _waveformSourceB[i]);
         }

@@ -149,9 +149,9 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                 start = (int)Math.Max(indexStart, Math.Floor((0.0 - minX) * toIndexScale) - 2);
                 // The indexes are clamped so that start never passes the last index and end never
                 // falls below the first.
-                start = (int)Math.Min(start, indexEnd);
+                start = Math.Min(start, indexEnd);
                 end = (int)Math.Min(indexEnd, Math.Ceiling((1.0 - minX) * toIndexScale) + 2);
-                end = (int)Math.Max(end, indexStart);
+                end = Math.Max(end, indexStart);
             }
 
             var count = end - start + 1;

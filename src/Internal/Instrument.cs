@@ -586,7 +586,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                     // In peak-detect mode this item holds the averaged row. The separate minimum
                     // and maximum rows are gathered below.
                     var scopeWaveformDataItem = new RelativeWaveformDataItem(
-                        DataCaptureUtilities.CreateUniqueChannelSourceName(((BaseChannel)scopeChannel).Alias.CurrentValue, waveformSource),
+                        DataCaptureUtilities.CreateUniqueChannelSourceName(channel.Alias.CurrentValue, waveformSource),
                         GetRelativeWaveformForExport(relativeWaveform, acquisitionMode))
                         {
                             Format = DataCaptureUtilities.RawDoubleValueFormat,
@@ -603,7 +603,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                     // This uses the same unique name as the main item, so the minimum and maximum
                     // rows share the channel's name.
                     var scopeWaveformSourceName = DataCaptureUtilities.CreateUniqueChannelSourceName(
-                        ((BaseChannel)scopeChannel).Alias.CurrentValue,
+                        channel.Alias.CurrentValue,
                         waveformSource);
 
                     // Capture Peak Detect acquisition mode data.
