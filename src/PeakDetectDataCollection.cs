@@ -29,7 +29,7 @@ public sealed class PeakDetectDataCollection : IWaveformData
         Array.Resize(ref _peakDetectDataCollection, collectionLength);
         for (int i = 0; i < collectionLength; i++)
         {
-            var dataIndex = i * 2;
+            var dataIndex = i * PointsPerPeakDetectSample;
             var peakDetectData = new PeakDetectData(data[dataIndex], data[dataIndex + 1]);
             Add(peakDetectData);
         }

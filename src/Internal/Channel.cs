@@ -157,7 +157,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             {
                 VerticalOffset.MarkReadOnly();
             }
-            VerticalPosition = AttributeFactory.CreateDoubleCoercibleAttribute(AttributeAccessBehavior.InactiveSessionReadOnly, UpdateBehavior.AllSessions, new HelpSource("Scope.Channel.VerticalPosition"), minimum: -10000.0, maximum: 10000.0, timeout: 0.05, initialValue: 0, formatter: NumericValueFormatterFactory.CreateDigitsOfPrecisionDoubleValueFormatter(UnitsFactory.CreateMetricUnits(Units.NormalizedFullScale), 3));
+            VerticalPosition = AttributeFactory.CreateDoubleCoercibleAttribute(AttributeAccessBehavior.InactiveSessionReadOnly, UpdateBehavior.AllSessions, new HelpSource("Scope.Channel.VerticalPosition"), minimum: -10000.0, maximum: 10000.0, timeout: 0.05, initialValue: Constants.DefaultVerticalPosition, formatter: NumericValueFormatterFactory.CreateDigitsOfPrecisionDoubleValueFormatter(UnitsFactory.CreateMetricUnits(Units.NormalizedFullScale), 3));
 
             //volts/div
             YUnitsPerDiv = AttributeFactory.CreateEnumAttribute(AttributeAccessBehavior.InactiveSessionReadOnly, UpdateBehavior.SingleSession, new HelpSource("Scope.Channel.VoltsPerDiv"), GetSupportedVoltsPerDivPairs(supportedVoltsPerDiv), _defaultVoltsPerDiv);
@@ -562,7 +562,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             
             using (builder.AddBlock(showBlockSeparator, DisplayColor.CurrentValue, contextMenuService))
             {
-                var tierTwoInformation = SettingsPanelGroupTierTwoInformationFactory.CreateSettingsPanelTierTwoInformation("ChannelSettingsIdentifier", Name.CurrentValue, new HelpSource("ChannelSettings"));
+                var tierTwoInformation = SettingsPanelGroupTierTwoInformationFactory.CreateSettingsPanelTierTwoInformation(Constants.ChannelSettingsTierTwoWindowIdentifier, Name.CurrentValue, new HelpSource("ChannelSettings"));
 
                 //Header Row
                 using (builder.AddRow(channelHeaderLayout, tierTwoInformation))
@@ -1086,7 +1086,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         {
             // The span is split over 8 vertical divisions. Example: a range from -5 V to +5 V
             // gives 10 / 8 = 1.25 V per division.
-            return (range.MaximumValue - range.MinimumValue) / 8.0;
+            return (range.MaximumValue - range.MinimumValue) / Constants.TimeDomainVerticalDivisions;
         }
 
         private static IVerticalRange ConvertVoltsPerDivToRange(IDeviceCapabilities deviceCapabilities, double voltsPerDiv, IList<IVerticalRange> supportedRanges)
@@ -1128,7 +1128,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 
         private void ResetVerticalPosition()
         {   
-          VerticalPosition.CurrentValue = 0;
+          VerticalPosition.CurrentValue = Constants.DefaultVerticalPosition;
         }
 
         private void UpdateVerticalOffset(double verticalOffset, IVerticalRange verticalRange)

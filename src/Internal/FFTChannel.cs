@@ -348,7 +348,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             {
                 ISettingsPanelGroupTierTwoInformation tierTwoInformation =
                     SettingsPanelGroupTierTwoInformationFactory.CreateSettingsPanelTierTwoInformation(
-                        "SoftwareChannelSettingsIdentifier",
+                        Constants.SoftwareChannelSettingsTierTwoWindowIdentifier,
                         Name.CurrentValue,
                         new HelpSource("Scope.FFTChannelSettings"));
 

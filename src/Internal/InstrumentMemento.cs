@@ -113,7 +113,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
             FrequencyDomainGraphSettings = new FrequencyDomainGraphSettings(Timing.SampleRate.CurrentValue,
                                                                             Timing.RecordLength.CurrentValue,
                                                                             GetMaximumVerticalRangeForFFT(),
-                                                                            50d);
+                                                                            Constants.ResistanceForFFTConversions);
             TimeDisplayContainerAttributes = new DisplayContainerAttributes(600d);
             MeasurementsDisplayContainerAttributes = new DisplayContainerAttributes(150d);
             FrequencyDisplayContainerAttributes = new DisplayContainerAttributes(600d);
@@ -1080,7 +1080,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                         ChosenSite);
                 }
             }
-            else if (specification.Function == "Binary Arithmetic Math")
+            else if (specification.Function == BinaryArithmeticMathChannelSpecification.MathFunction)
             {
                 var channelConstructorParameters = new SoftwareChannelConstructorParameters(
                   name,

@@ -194,7 +194,7 @@ namespace  NationalInstruments.InstrumentFramework.Scope.Internal
                     instrumentMemento,
                     false,
                     instrumentMemento.MeasurementSettings.Gating.CurrentValue == Gating.Screen,
-                    1);
+                    AcquisitionSettings.NoAveraging);
             }
 
             instrumentMemento.Timing.UpdateImmediate(changedImmediateDriverAttributes);
@@ -599,7 +599,7 @@ namespace  NationalInstruments.InstrumentFramework.Scope.Internal
             if (instrumentMemento.AutoSetup.CurrentValue || instrumentMemento.DefaultConfiguration.CurrentValue)
             {
                 instrumentMemento.ResetInterpolationMode();
-                instrumentMemento.AcquisitionSettings.AveragingCount.CurrentValue = 16;
+                instrumentMemento.AcquisitionSettings.AveragingCount.CurrentValue = AcquisitionSettings.DefaultAveraging;
                 InstrumentMemento.ResetChannelZIndices(instrumentMemento.GetTimeDomainChannels());
             }
 
@@ -799,7 +799,7 @@ namespace  NationalInstruments.InstrumentFramework.Scope.Internal
                         instrumentMemento,
                         false,
                         instrumentMemento.MeasurementSettings.Gating.CurrentValue == Gating.Screen,
-                        1);
+                        AcquisitionSettings.NoAveraging);
                 }
                 else
                 {

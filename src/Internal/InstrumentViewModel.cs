@@ -432,14 +432,14 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                         instrumentTierTwoWindowWidth)
                 },
                 {
-                    "ChannelSettingsIdentifier",
+                    Constants.ChannelSettingsTierTwoWindowIdentifier,
                     new InstrumentPanelsTierTwoHostInformation(
                         tierTwoChannelList,
                         InstrumentPanelsTierTwoMode.InstrumentSettings,
                         titleForSection)
                 },
                 {
-                    "SoftwareChannelSettingsIdentifier",
+                    Constants.SoftwareChannelSettingsTierTwoWindowIdentifier,
                     new InstrumentPanelsTierTwoHostInformation(
                         fftTierTwoItemList,
                         InstrumentPanelsTierTwoMode.InstrumentSettings,

@@ -874,7 +874,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
 				}
 
 				// Record vertical position difference.
-				double vertDiff = 8.0 * fractionChanged;
+				double vertDiff = MaximumVerticalDivisions * fractionChanged;
 				_channelTargetVerticalPosition += vertDiff;
 
 				// Update vertical offset.

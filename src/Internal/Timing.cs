@@ -380,7 +380,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                     _showRecordLengthWarningForMonitorMode = false;
                     INotification recordLengthWarning = NotificationFactory.AnnounceFromWarning(
                         Resources.Strings.RecordLengthWarningTitle,
-                        string.Format(Resources.Strings.RecordLengthWarningMessageFormat, 100_000 * 3),
+                        string.Format(Resources.Strings.RecordLengthWarningMessageFormat, TimingUtility.MaximumCachedSamplesForMonitorMode),
                         notificationCollection,
                         NotificationIdentifier.RecordLengthOutOfRange);
                     notificationCollection.Add(recordLengthWarning);
@@ -1639,8 +1639,8 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
                 // The warning appears once per monitor-mode session while the record stays above
                 // 300000 points. Dropping back to that limit or below, or leaving monitor mode,
                 // re-arms it.
-                shouldShowWarning = recordLength > 100000 * 3 && _showRecordLengthWarningForMonitorMode;
-                if (recordLength <= 100000 * 3)
+                shouldShowWarning = recordLength > TimingUtility.MaximumCachedSamplesForMonitorMode && _showRecordLengthWarningForMonitorMode;
+                if (recordLength <= TimingUtility.MaximumCachedSamplesForMonitorMode)
                 {
                     _showRecordLengthWarningForMonitorMode = true;
                 }

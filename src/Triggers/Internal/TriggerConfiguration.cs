@@ -1151,7 +1151,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
                         break;
                     // A "ch N" value without a device prefix is turned into "device/N" on the
                     // first active device.
-                    case string _ when sourceValue.Contains("ch ") && sourceValue.Contains('/') is false:
+                    case string _ when sourceValue.Contains(Scope.Internal.Constants.ChannelSourceNamePrefix) && sourceValue.Contains('/') is false:
                         var deviceChannel = AnalogSource.CurrentValue.Split(' ')[1];
                         AnalogSource.UpdateSupportedEnumValueInformationPairsAndValue(supportedPairs, _channelCollection.ActiveDevices.First() + '/' + deviceChannel);
                         break;
@@ -1380,7 +1380,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
 
                     // Without divisions, the step is 1/160 of the span, as if 8 divisions of 20
                     // steps; for example, 10 V gives 62.5 mV.
-                    intervalValue = (max - min) / (20d * 8);
+                    intervalValue = (max - min) / (20d * Scope.Internal.Constants.TimeDomainVerticalDivisions);
                 }
             }
         }
@@ -1432,7 +1432,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
                             throw new ArgumentOutOfRangeException();
                     }
                     // Step is 1/160 of the hysteresis span.
-                    intervalValue = (maximumRange - HysteresisMinValue) / (20d * 8);
+                    intervalValue = (maximumRange - HysteresisMinValue) / (20d * Scope.Internal.Constants.TimeDomainVerticalDivisions);
                 }
             }
         }

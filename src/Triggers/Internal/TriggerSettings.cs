@@ -529,7 +529,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
 
             // Both mode attributes default to Auto, matching DefaultTriggerMode.
             return AttributeFactory.CreateEnumAttribute(accessBehavior, UpdateBehavior.DoNothing, new HelpSource(helpSource), enumValuePairs,
-                NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.TriggerMode.Auto);
+                DefaultTriggerMode);
         }
 
         private static IEnumAttribute<TriggerState> CreateTriggerStateAttribute()
@@ -555,7 +555,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Triggers.Internal
             };
 
             return AttributeFactory.CreateEnumAttribute(AttributeAccessBehavior.MonitorModeReadOnly, UpdateBehavior.DoNothing, new HelpSource("Scope.Triggers.RunMode"),
-                enumValuePairs, NationalInstruments.InstrumentFramework.Scope.Triggers.Internal.RunMode.Running);
+                enumValuePairs, DefaultRunMode);
         }
 
         private static IDoubleAttribute CreateTriggerDelayAttribute()

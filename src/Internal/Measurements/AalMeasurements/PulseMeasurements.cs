@@ -45,7 +45,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements.Aa
                                         IMeasurementSettings settings,
                                         double startTime,
                                         double sampleInterval)
-            : base(waveform, settings, startTime, sampleInterval, 0)
+            : base(waveform, settings, startTime, sampleInterval, SfpAalMeasurements.AALFallingPolarity)
         {
         }
 
@@ -71,7 +71,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal.Measurements.Aa
                                        IMeasurementSettings settings,
                                        double startTime,
                                        double sampleInterval)
-            : base(waveform, settings, startTime, sampleInterval, 1)
+            : base(waveform, settings, startTime, sampleInterval, SfpAalMeasurements.AALRisingPolarity)
         {
         }
 
