@@ -39,7 +39,7 @@ namespace Scope.Tests
         private double Value(string channel, string measurement) => Statistics(channel, measurement).Value;
 
         [Fact]
-        public void Job8_PickedMeasurementsAreComputedFromTheAcquiredSignalsAndShown()
+        public void PickedMeasurementsAreComputedFromTheAcquiredSignalsAndShown()
         {
             Run("signal Dev1/0 sine 1000 1", "signal Dev1/1 square 1000 0.5 0.5", "set Dev1/1 Enabled true", "set Timing TimePerDiv 0.0005",
                 "measure Dev1/0 PeakToPeak RMS FFTHighestToneFrequency", "measure Dev1/1 PositiveDutyCycle DeltaTime=Dev1/0", "single", "show");
@@ -56,7 +56,7 @@ namespace Scope.Tests
         }
 
         [Fact]
-        public void Job9_StatisticsGatherOverAcquisitionsAndTheResultsAreaResetEmptiesThem()
+        public void StatisticsGatherOverAcquisitionsAndTheResultsAreaResetEmptiesThem()
         {
             Run("signal Dev1/0 sine 1000 1", "set Timing TimePerDiv 0.0005", "run 3");
             var frequency = Statistics("Dev1/0", "Frequency");
@@ -74,7 +74,7 @@ namespace Scope.Tests
         }
 
         [Fact]
-        public void Job10_FftChannelShowsTheToneWithItsWindowAndAveragingAndIsRemoved()
+        public void FftChannelShowsTheToneWithItsWindowAndAveragingAndIsRemoved()
         {
             Run("signal Dev1/0 sine 1000 1", "set Timing TimePerDiv 0.0005", "add-fft Dev1/0 FlatTop RMS 4", "measure F1 Maximum", "run 3", "stop", "show");
 
@@ -100,7 +100,7 @@ namespace Scope.Tests
         }
 
         [Fact]
-        public void Job11_MathChannelOfEachOperationIsTheSampleBySampleResultAndIsMeasured()
+        public void MathChannelOfEachOperationIsTheSampleBySampleResultAndIsMeasured()
         {
             Run("signal Dev1/0 sine 1000 1", "signal Dev1/1 square 1000 0.5 2", "set Dev1/1 Enabled true", "set Timing TimePerDiv 0.0005");
             var operations = Enum.GetValues<MathOperation>();
@@ -131,7 +131,7 @@ namespace Scope.Tests
         }
 
         [Fact]
-        public void Job12_PeakDetectGivesMinMaxPairsAndTheirMeasurements()
+        public void PeakDetectGivesMinMaxPairsAndTheirMeasurements()
         {
             Run("signal Dev1/0 sine 5000 1", "set AcquisitionSettings AcquisitionMode PeakDetect", "set Timing TimePerDiv 0.0001",
                 "measure Dev1/0 Frequency Maximum Minimum", "single");
