@@ -165,8 +165,7 @@ namespace NationalInstruments.InstrumentFramework.Scope.Internal
         {
             // Updates are treated as additions for channels not yet present in the sources;
             // channels already present keep their source and action lists.
-            List<IChannel> newChannels = channels.Where(channel => !(channel is ITimeDomainChannel timeDomainChannel && _sources.ContainsKey(timeDomainChannel))).ToList();
-            OnAddChannels(channelCollection, newChannels);
+            AddSources(channels.OfType<ITimeDomainChannel>().Where(channel => !_sources.ContainsKey(channel)).ToList());
             RefreshSources();
         }
 
